@@ -1,0 +1,23 @@
+using System.Data;
+using System.Data.SqlClient;
+
+using ServiceStack;
+
+namespace Cloud.Public {
+    public class DbReport : DbFactory {
+        public DbReport(CloudParamEntity p) {
+            SqlConnectionStringBuilder conStr = new SqlConnectionStringBuilder(ConfigHelper.GetValue("DbReport"));
+            conStr.ApplicationName = string.Format("[AppStore][DbReport][{0}][{1}]", p.UserId.IsNullOrEmpty() ? "System" : p.UserId, conStr.InitialCatalog);
+            con = new SqlConnection(conStr.ToString());
+        }
+        public DbReport(CloudParamEntity p, string server, string database, string username, string password) {
+            SqlConnectionStringBuilder conStr = GetDefaultBuilder();
+            conStr.DataSource = server;
+            conStr.InitialCatalog = database;
+            conStr.UserID = username;
+            conStr.Password = password;
+            conStr.ApplicationName = string.Format("[AppStore][DbReport][{0}][{1}]", p.UserId.IsNullOrEmpty() ? "System" : p.UserId, conStr.InitialCatalog);
+            con = new SqlConnection(conStr.ToString());
+        }
+    }
+}
