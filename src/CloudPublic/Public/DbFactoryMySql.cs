@@ -531,7 +531,7 @@ namespace Cloud.Public
         /// <param name="sql"></param>
         /// <param name="args"></param>
         /// <returns></returns>
-        public int Execute2(string sql, List<SqlParameter> args)
+        public int Execute2(string sql, List<MySqlParameter> args)
         {
             if (String.IsNullOrWhiteSpace(sql)) return 0;
             using (var com = con.CreateCommand())
@@ -556,7 +556,7 @@ namespace Cloud.Public
         /// <param name="proc_name"></param>
         /// <param name="args"></param>
         /// <returns></returns>
-        public int ExecuteProc(string proc_name, List<SqlParameter> args)
+        public int ExecuteProc(string proc_name, List<MySqlParameter> args)
         {
             if (String.IsNullOrWhiteSpace(proc_name)) return 0;
             using (var com = con.CreateCommand())

@@ -30,7 +30,7 @@ namespace Cloud.Public
         /// <summary>
         /// 数据字段
         /// </summary>
-        public List<MemTableFieldEntity> Fields { get; set; }
+        public List<CloudFieldEntity> Fields { get; set; }
         /// <summary>
         /// 记录数量
         /// </summary>
@@ -48,7 +48,7 @@ namespace Cloud.Public
             MessageInfo = "";
             Value = "";
             RecordCount = 0;
-            Fields = new List<MemTableFieldEntity>();
+            Fields = new List<CloudFieldEntity>();
             Compression = false;
         }
     }

@@ -35,7 +35,7 @@ namespace Cloud.Public
             // 设置 原图片 对象的 EncoderParameters 对象   
             EncoderParameters parameters = new EncoderParameters();
             parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)((long)90));
-            ImageCodecInfo[] CodecInfo = ImageCodecInfo.GetImageEncoders();
+            ImageCodecInfo[] CodecInfo = System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders();
             ImageCodecInfo ImageCodecInfo = null;
             for (int i = 0; i < CodecInfo.Length; i++)
             {
@@ -81,7 +81,7 @@ namespace Cloud.Public
             // 设置 原图片 对象的 EncoderParameters 对象   
             EncoderParameters parameters = new EncoderParameters();
             parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)((long)90));
-            ImageCodecInfo[] CodecInfo = ImageCodecInfo.GetImageEncoders();
+            ImageCodecInfo[] CodecInfo = System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders();
             ImageCodecInfo ImageCodecInfo = null;
             for (int i = 0; i < CodecInfo.Length; i++)
             {
