@@ -68,7 +68,7 @@ namespace Cloud.Public
 
         public static string NewId()
         {
-            string key = BitConverter.ToInt64(Guid.NewGuid().ToByteArray(), 0).ToString();
+            string key = BitConverter.ToInt64(Guid.NewGuid().ToByteArray(), 0).ToString("D19");
             return DateTime.Now.ToString("yy")+key.Substring(2, 17);
         }
         public static string DateTimestamp2()
@@ -77,7 +77,7 @@ namespace Cloud.Public
         }
         public static long NewId2()
         {
-            string key = BitConverter.ToInt64(Guid.NewGuid().ToByteArray(), 0).ToString();
+            string key = BitConverter.ToInt64(Guid.NewGuid().ToByteArray(), 0).ToString("D19");
             return Convert.ToInt64(DateTime.Now.ToString("yy") + key.Substring(2, 17));
         }
 
