@@ -1,0 +1,622 @@
+// SQL Server 替身: 一个客户端连接上的 TDS 7.4 会话 (不加密)。请求交给一个 PostgreSQL 会话执行。
+using System.Numerics;
+using System.Text;
+using Npgsql;
+using NpgsqlTypes;
+
+class TdsSession
+{
+    const byte DML = 0xC5;
+
+    readonly Stream net;
+    readonly string pgConnStr;
+    NpgsqlConnection pg;
+    int packetSize = 4096;
+    long tranId;
+
+    public TdsSession(Stream net, string pgConnStr)
+    {
+        this.net = net;
+        this.pgConnStr = pgConnStr;
+    }
+
+    public void Run()
+    {
+        try
+        {
+            while (true)
+            {
+                var (type, data) = ReadMessage();
+                if (data == null)
+                {
+                    return;
+                }
+                var w = new TokenWriter();
+                switch (type)
+                {
+                    case 0x12: Send(0x04, PreloginReply()); continue;
+                    case 0x10: Login(data, w); break;
+                    case 0x01: Batch(Encoding.Unicode.GetString(data, HeadersLength(data), data.Length - HeadersLength(data)), new List<NpgsqlParameter>(), w); break;
+                    case 0x03: Rpc(data, w); break;
+                    case 0x0E: TransactionRequest(data, w); break;
+                    case 0x06: w.Done(0x20, 0, 0); break;
+                    default: throw new NotSupportedException("TDS packet type " + type);
+                }
+                Send(0x04, w.ToArray());
+            }
+        }
+        finally
+        {
+            pg?.Dispose();
+        }
+    }
+
+    (byte, byte[]) ReadMessage()
+    {
+        var ms = new MemoryStream();
+        byte type;
+        while (true)
+        {
+            byte[] head = ReadExact(8);
+            if (head == null)
+            {
+                return (0, null);
+            }
+            type = head[0];
+            ms.Write(ReadExact(((head[2] << 8) | head[3]) - 8));
+            if ((head[1] & 1) != 0)
+            {
+                return (type, ms.ToArray());
+            }
+        }
+    }
+
+    byte[] ReadExact(int n)
+    {
+        byte[] buf = new byte[n];
+        int got = 0;
+        while (got < n)
+        {
+            int r = net.Read(buf, got, n - got);
+            if (r == 0)
+            {
+                return null;
+            }
+            got += r;
+        }
+        return buf;
+    }
+
+    void Send(byte type, byte[] payload)
+    {
+        int max = packetSize - 8, pos = 0;
+        byte id = 1;
+        do
+        {
+            int len = Math.Min(max, payload.Length - pos);
+            bool last = pos + len >= payload.Length;
+            var packet = new byte[len + 8];
+            packet[0] = type;
+            packet[1] = (byte)(last ? 1 : 0);
+            packet[2] = (byte)((len + 8) >> 8);
+            packet[3] = (byte)(len + 8);
+            packet[6] = id++;
+            Array.Copy(payload, pos, packet, 8, len);
+            net.Write(packet);
+            pos += len;
+        } while (pos < payload.Length);
+        net.Flush();
+    }
+
+    static int HeadersLength(byte[] data)
+    {
+        return BitConverter.ToInt32(data, 0);
+    }
+
+    static byte[] PreloginReply()
+    {
+        // VERSION, ENCRYPTION (2 = 不支持), INSTOPT, THREADID, MARS, 结束符
+        byte[][] values = { new byte[] { 15, 0, 0x07, 0xD0, 0, 0 }, new byte[] { 2 }, new byte[] { 0 }, new byte[4], new byte[] { 0 } };
+        var head = new MemoryStream();
+        var body = new MemoryStream();
+        int offset = values.Length * 5 + 1;
+        for (int i = 0; i < values.Length; i++)
+        {
+            head.Write(new byte[] { (byte)i, (byte)(offset >> 8), (byte)offset, 0, (byte)values[i].Length });
+            body.Write(values[i]);
+            offset += values[i].Length;
+        }
+        head.WriteByte(0xFF);
+        body.WriteTo(head);
+        return head.ToArray();
+    }
+
+    void Login(byte[] data, TokenWriter w)
+    {
+        packetSize = BitConverter.ToInt32(data, 8);
+        string database = Encoding.Unicode.GetString(data, BitConverter.ToUInt16(data, 68), BitConverter.ToUInt16(data, 70) * 2);
+        pg = new NpgsqlConnection(pgConnStr);
+        pg.Open();
+        w.EnvChange(1, database, "master");
+        w.EnvChangeBytes(7, TokenWriter.Collation, Array.Empty<byte>());
+        w.EnvChange(4, packetSize.ToString(), "4096");
+        var ack = new TokenWriter();
+        ack.Byte(1);
+        ack.Bytes(new byte[] { 0x74, 0, 0, 4 });
+        ack.BVarChar("Microsoft SQL Server");
+        ack.Bytes(new byte[] { 15, 0, 0x07, 0xD0 });
+        w.Byte(0xAD);
+        w.UShort(ack.Length);
+        w.Bytes(ack.ToArray());
+        w.Done(0, 0, 0);
+    }
+
+    void TransactionRequest(byte[] data, TokenWriter w)
+    {
+        int request = BitConverter.ToUInt16(data, HeadersLength(data));
+        byte[] old = BitConverter.GetBytes(tranId);
+        switch (request)
+        {
+            case 5:
+                Exec("BEGIN");
+                tranId++;
+                w.EnvChangeBytes(8, BitConverter.GetBytes(tranId), Array.Empty<byte>());
+                break;
+            case 7:
+                Exec("COMMIT");
+                w.EnvChangeBytes(9, Array.Empty<byte>(), old);
+                break;
+            case 8:
+                Exec("ROLLBACK");
+                w.EnvChangeBytes(10, Array.Empty<byte>(), old);
+                break;
+            default:
+                throw new NotSupportedException("transaction manager request " + request);
+        }
+        w.Done(0, 0, 0);
+    }
+
+    void Exec(string sql)
+    {
+        using (var cmd = new NpgsqlCommand(sql, pg))
+        {
+            cmd.ExecuteNonQuery();
+        }
+    }
+
+    void Rpc(byte[] data, TokenWriter w)
+    {
+        var r = new TdsReader(data, HeadersLength(data));
+        int nameLength = r.UShort();
+        string proc = nameLength == 0xFFFF ? "#" + r.UShort() : r.Unicode(nameLength);
+        r.UShort();
+        var ps = new List<NpgsqlParameter>();
+        while (!r.End)
+        {
+            string name = r.Unicode(r.Byte()).TrimStart('@');
+            r.Byte();
+            ps.Add(r.Parameter(name));
+        }
+        if (proc == "#10" || proc.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
+        {
+            // sp_executesql: @stmt, @params, 然后是语句的参数
+            Batch((string)ps[0].Value, ps.Skip(2).ToList(), w);
+        }
+        else
+        {
+            Batch("CALL " + proc + "(" + string.Join(",", ps.Select(p => p.ParameterName + " => @" + p.ParameterName)) + ")", ps, w);
+        }
+    }
+
+    void Batch(string sql, List<NpgsqlParameter> ps, TokenWriter w)
+    {
+        try
+        {
+            using (var cmd = new NpgsqlCommand(TSql.Rewrite(sql), pg))
+            {
+                cmd.Parameters.AddRange(ps.ToArray());
+                using (var reader = cmd.ExecuteReader())
+                {
+                    do
+                    {
+                        if (reader.FieldCount > 0)
+                        {
+                            w.ResultSet(reader);
+                        }
+                    } while (reader.NextResult());
+                    int affected = reader.RecordsAffected;
+                    w.Done(affected >= 0 ? 0x10 : 0, DML, Math.Max(affected, 0));
+                }
+            }
+        }
+        catch (NpgsqlException ex)
+        {
+            w.Error(ex.Message);
+            w.Done(0x02, 0, 0);
+        }
+    }
+}
+
+/// <summary>读取 RPC 参数 (TYPE_INFO 与值)</summary>
+class TdsReader
+{
+    readonly byte[] d;
+    int pos;
+
+    public TdsReader(byte[] data, int start)
+    {
+        d = data;
+        pos = start;
+    }
+
+    public bool End => pos >= d.Length;
+    public byte Byte() => d[pos++];
+    public int UShort() { pos += 2; return BitConverter.ToUInt16(d, pos - 2); }
+    public byte[] Take(int n) { pos += n; return d[(pos - n)..pos]; }
+    public string Unicode(int chars) => Encoding.Unicode.GetString(Take(chars * 2));
+
+    public NpgsqlParameter Parameter(string name)
+    {
+        byte type = Byte();
+        var p = new NpgsqlParameter { ParameterName = name };
+        object v = null;
+        switch (type)
+        {
+            case 0x26: // INTN
+                Byte();
+                p.NpgsqlDbType = NpgsqlDbType.Integer;
+                int il = Byte();
+                if (il == 1) { v = (short)Byte(); p.NpgsqlDbType = NpgsqlDbType.Smallint; }
+                if (il == 2) { v = BitConverter.ToInt16(Take(2)); p.NpgsqlDbType = NpgsqlDbType.Smallint; }
+                if (il == 4) v = BitConverter.ToInt32(Take(4));
+                if (il == 8) { v = BitConverter.ToInt64(Take(8)); p.NpgsqlDbType = NpgsqlDbType.Bigint; }
+                break;
+            case 0x68: // BITN
+                Byte();
+                p.NpgsqlDbType = NpgsqlDbType.Boolean;
+                if (Byte() == 1) v = Byte() != 0;
+                break;
+            case 0x6D: // FLTN
+                Byte();
+                p.NpgsqlDbType = NpgsqlDbType.Double;
+                int fl = Byte();
+                if (fl == 4) v = (double)BitConverter.ToSingle(Take(4));
+                if (fl == 8) v = BitConverter.ToDouble(Take(8));
+                break;
+            case 0x6A: // DECIMALN
+            case 0x6C: // NUMERICN
+                Byte(); Byte();
+                int scale = Byte();
+                p.NpgsqlDbType = NpgsqlDbType.Numeric;
+                int dl = Byte();
+                if (dl > 0)
+                {
+                    bool positive = Byte() == 1;
+                    var mag = new BigInteger(Take(dl - 1), isUnsigned: true);
+                    decimal m = (decimal)mag / (decimal)BigInteger.Pow(10, scale);
+                    v = positive ? m : -m;
+                }
+                break;
+            case 0x6E: // MONEYN
+                Byte();
+                p.NpgsqlDbType = NpgsqlDbType.Numeric;
+                int ml = Byte();
+                if (ml == 4) v = BitConverter.ToInt32(Take(4)) / 10000m;
+                if (ml == 8) { long hi = BitConverter.ToInt32(Take(4)); v = ((hi << 32) | BitConverter.ToUInt32(Take(4))) / 10000m; }
+                break;
+            case 0x6F: // DATETIMN
+                Byte();
+                p.NpgsqlDbType = NpgsqlDbType.Timestamp;
+                int tl = Byte();
+                if (tl == 4) v = new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(Take(2))).AddMinutes(BitConverter.ToUInt16(Take(2)));
+                if (tl == 8) v = new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(Take(4))).AddMilliseconds(Math.Round(BitConverter.ToUInt32(Take(4)) * 10 / 3.0));
+                break;
+            case 0x28: // DATE
+                p.NpgsqlDbType = NpgsqlDbType.Date;
+                if (Byte() == 3) v = DateTime.MinValue.AddDays(Int24());
+                break;
+            case 0x2A: // DATETIME2
+                int s2 = Byte();
+                p.NpgsqlDbType = NpgsqlDbType.Timestamp;
+                int l2 = Byte();
+                if (l2 > 0)
+                {
+                    var time = new BigInteger(Take(l2 - 3), isUnsigned: true);
+                    v = DateTime.MinValue.AddDays(Int24()).AddTicks((long)time * (long)Math.Pow(10, 7 - s2));
+                }
+                break;
+            case 0x24: // GUID
+                Byte();
+                p.NpgsqlDbType = NpgsqlDbType.Uuid;
+                if (Byte() == 16) v = new Guid(Take(16));
+                break;
+            case 0xE7: // NVARCHAR
+            case 0xEF: // NCHAR
+            case 0xA7: // VARCHAR
+            case 0xAF: // CHAR
+                int max = UShort();
+                Take(5);
+                p.NpgsqlDbType = NpgsqlDbType.Text;
+                byte[] sb = max == 0xFFFF ? Plp() : Short();
+                if (sb != null) v = type == 0xE7 || type == 0xEF ? Encoding.Unicode.GetString(sb) : Encoding.Latin1.GetString(sb);
+                break;
+            case 0xA5: // VARBINARY
+            case 0xAD: // BINARY
+                p.NpgsqlDbType = NpgsqlDbType.Bytea;
+                v = UShort() == 0xFFFF ? Plp() : Short();
+                break;
+            default:
+                throw new NotSupportedException("TDS parameter type 0x" + type.ToString("X2"));
+        }
+        if (v == null)
+        {
+            // 空值不带类型,由 PostgreSQL 按上下文推断 (如同 SQL Server 的隐式转换)
+            p.NpgsqlDbType = NpgsqlDbType.Unknown;
+        }
+        p.Value = v ?? DBNull.Value;
+        return p;
+    }
+
+    int Int24() => Byte() | (Byte() << 8) | (Byte() << 16);
+
+    byte[] Short()
+    {
+        int len = UShort();
+        return len == 0xFFFF ? null : Take(len);
+    }
+
+    byte[] Plp()
+    {
+        ulong total = BitConverter.ToUInt64(Take(8));
+        if (total == ulong.MaxValue)
+        {
+            return null;
+        }
+        var ms = new MemoryStream();
+        int chunk;
+        while ((chunk = BitConverter.ToInt32(Take(4))) > 0)
+        {
+            ms.Write(Take(chunk));
+        }
+        return ms.ToArray();
+    }
+}
+
+/// <summary>写 TDS 的令牌流</summary>
+class TokenWriter
+{
+    public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
+    readonly MemoryStream ms = new MemoryStream();
+
+    public int Length => (int)ms.Length;
+    public byte[] ToArray() => ms.ToArray();
+    public void Byte(int b) => ms.WriteByte((byte)b);
+    public void Bytes(byte[] b) => ms.Write(b);
+    public void UShort(int v) => Bytes(BitConverter.GetBytes((ushort)v));
+    public void Int(int v) => Bytes(BitConverter.GetBytes(v));
+    public void Long(long v) => Bytes(BitConverter.GetBytes(v));
+
+    public void BVarChar(string s)
+    {
+        Byte(s.Length);
+        Bytes(Encoding.Unicode.GetBytes(s));
+    }
+
+    public void EnvChange(int type, string newValue, string oldValue)
+    {
+        Byte(0xE3);
+        UShort(3 + 2 * (newValue.Length + oldValue.Length));
+        Byte(type);
+        BVarChar(newValue);
+        BVarChar(oldValue);
+    }
+
+    public void EnvChangeBytes(int type, byte[] newValue, byte[] oldValue)
+    {
+        Byte(0xE3);
+        UShort(3 + newValue.Length + oldValue.Length);
+        Byte(type);
+        Byte(newValue.Length);
+        Bytes(newValue);
+        Byte(oldValue.Length);
+        Bytes(oldValue);
+    }
+
+    public void Done(int status, int curCmd, long count)
+    {
+        Byte(0xFD);
+        UShort(status);
+        UShort(curCmd);
+        Long(count);
+    }
+
+    public void Error(string message)
+    {
+        var e = new TokenWriter();
+        e.Int(50000);
+        e.Byte(1);
+        e.Byte(16);
+        e.UShort(message.Length);
+        e.Bytes(Encoding.Unicode.GetBytes(message));
+        e.BVarChar("standin");
+        e.BVarChar("");
+        e.Int(1);
+        Byte(0xAA);
+        UShort(e.Length);
+        Bytes(e.ToArray());
+    }
+
+    /// <summary>一个结果集: COLMETADATA, ROW..., DONE</summary>
+    public void ResultSet(NpgsqlDataReader reader)
+    {
+        int n = reader.FieldCount;
+        var rows = new List<object[]>();
+        while (reader.Read())
+        {
+            var row = new object[n];
+            for (int i = 0; i < n; i++)
+            {
+                row[i] = reader.IsDBNull(i) ? null : reader.GetValue(i);
+            }
+            rows.Add(row);
+        }
+        var cols = new Column[n];
+        for (int i = 0; i < n; i++)
+        {
+            cols[i] = new Column(reader.GetName(i), reader.GetFieldType(i), rows.Select(r => r[i]).Where(v => v != null));
+        }
+        Byte(0x81);
+        UShort(n);
+        foreach (Column c in cols)
+        {
+            c.WriteMeta(this);
+        }
+        foreach (object[] row in rows)
+        {
+            Byte(0xD1);
+            for (int i = 0; i < n; i++)
+            {
+                cols[i].WriteValue(this, row[i]);
+            }
+        }
+        Done(0x11, 0xC1, rows.Count);
+    }
+
+    public void Plp(byte[] data)
+    {
+        if (data == null)
+        {
+            Long(-1);
+            return;
+        }
+        Long(data.Length);
+        if (data.Length > 0)
+        {
+            Int(data.Length);
+            Bytes(data);
+        }
+        Int(0);
+    }
+
+    public void ShortOrPlp(byte[] data, bool plp)
+    {
+        if (plp)
+        {
+            Plp(data);
+        }
+        else if (data == null)
+        {
+            UShort(0xFFFF);
+        }
+        else
+        {
+            UShort(data.Length);
+            Bytes(data);
+        }
+    }
+
+    /// <summary>结果列: 由 .NET 类型选定 TDS 类型</summary>
+    class Column
+    {
+        readonly string name;
+        readonly Type type;
+        readonly byte tds;
+        readonly int size;
+        readonly bool plp;
+
+        public Column(string name, Type type, IEnumerable<object> values)
+        {
+            this.name = name;
+            this.type = type;
+            if (type == typeof(short) || type == typeof(int) || type == typeof(long))
+            {
+                tds = 0x26;
+                size = type == typeof(short) ? 2 : type == typeof(int) ? 4 : 8;
+            }
+            else if (type == typeof(bool)) { tds = 0x68; size = 1; }
+            else if (type == typeof(float) || type == typeof(double)) { tds = 0x6D; size = 8; }
+            else if (type == typeof(decimal))
+            {
+                tds = 0x6A;
+                size = Math.Min(20, values.Select(v => (decimal.GetBits((decimal)v)[3] >> 16) & 0xFF).DefaultIfEmpty(0).Max());
+            }
+            else if (type == typeof(DateTime)) tds = 0x2A;
+            else if (type == typeof(Guid)) tds = 0x24;
+            else if (type == typeof(byte[]))
+            {
+                tds = 0xA5;
+                plp = values.Any(v => ((byte[])v).Length > 8000);
+            }
+            else
+            {
+                tds = 0xE7;
+                plp = values.Any(v => Text(v).Length > 4000);
+            }
+        }
+
+        static string Text(object v) => Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture);
+
+        public void WriteMeta(TokenWriter w)
+        {
+            w.Int(0);
+            w.UShort(0x0009);
+            w.Byte(tds);
+            switch (tds)
+            {
+                case 0x26: case 0x68: case 0x6D: w.Byte(size); break;
+                case 0x6A: w.Byte(17); w.Byte(38); w.Byte(size); break;
+                case 0x2A: w.Byte(7); break;
+                case 0x24: w.Byte(16); break;
+                case 0xA5: w.UShort(plp ? 0xFFFF : 8000); break;
+                case 0xE7: w.UShort(plp ? 0xFFFF : 8000); w.Bytes(Collation); break;
+            }
+            w.BVarChar(name);
+        }
+
+        public void WriteValue(TokenWriter w, object v)
+        {
+            switch (tds)
+            {
+                case 0x26:
+                case 0x68:
+                case 0x6D:
+                    if (v == null) { w.Byte(0); return; }
+                    w.Byte(size);
+                    if (tds == 0x68) w.Byte((bool)v ? 1 : 0);
+                    else if (tds == 0x6D) w.Long(BitConverter.DoubleToInt64Bits(Convert.ToDouble(v)));
+                    else if (size == 2) w.UShort((short)v);
+                    else if (size == 4) w.Int((int)v);
+                    else w.Long((long)v);
+                    return;
+                case 0x6A:
+                    if (v == null) { w.Byte(0); return; }
+                    decimal d = (decimal)v;
+                    var mag = BigInteger.Parse(Math.Abs(d).ToString("F" + size, System.Globalization.CultureInfo.InvariantCulture).Replace(".", ""));
+                    var bytes = new byte[16];
+                    mag.TryWriteBytes(bytes, out _, isUnsigned: true);
+                    w.Byte(17);
+                    w.Byte(d < 0 ? 0 : 1);
+                    w.Bytes(bytes);
+                    return;
+                case 0x2A:
+                    if (v == null) { w.Byte(0); return; }
+                    DateTime t = (DateTime)v;
+                    w.Byte(8);
+                    w.Bytes(BitConverter.GetBytes(t.TimeOfDay.Ticks)[..5]);
+                    w.Bytes(BitConverter.GetBytes((int)(t.Date - DateTime.MinValue).TotalDays)[..3]);
+                    return;
+                case 0x24:
+                    if (v == null) { w.Byte(0); return; }
+                    w.Byte(16);
+                    w.Bytes(((Guid)v).ToByteArray());
+                    return;
+                case 0xA5:
+                    w.ShortOrPlp((byte[])v, plp);
+                    return;
+                default:
+                    w.ShortOrPlp(v == null ? null : Encoding.Unicode.GetBytes(Text(v)), plp);
+                    return;
+            }
+        }
+    }
+}
