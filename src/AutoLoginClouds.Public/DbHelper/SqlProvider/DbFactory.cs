@@ -770,7 +770,7 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
 , ptable.MainTempTable, pageStart, pageEnd, ptable.InnerSql);
                 }
 
-                var wdic = ConvertToDictionary(where);
+                var wdic = ConvertToDictionary(where[0]);
                 ptable.DelphiSql = sb.ToString();
                 foreach (string key2 in wdic.Keys)
                 {
