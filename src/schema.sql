@@ -17,3 +17,7 @@ CREATE TABLE sys_queuetask (
     cr_name nvarchar(50),
     cr_date datetime
 );
+-- type_data_keylist: DbFactory.AddParameterKeyList 的表值参数类型
+CREATE TYPE type_data_keylist AS TABLE (
+    id nvarchar(100)
+);

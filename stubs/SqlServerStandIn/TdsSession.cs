@@ -13,6 +13,7 @@ class TdsSession
     NpgsqlConnection pg;
     int packetSize = 4096;
     long tranId;
+    string bulkTable;
 
     public TdsSession(Stream net, string pgConnStr)
     {
@@ -39,6 +40,7 @@ class TdsSession
                     case 0x01: Batch(Encoding.Unicode.GetString(data, HeadersLength(data), data.Length - HeadersLength(data)), new List<NpgsqlParameter>(), w); break;
                     case 0x03: Rpc(data, w); break;
                     case 0x0E: TransactionRequest(data, w); break;
+                    case 0x07: BulkLoad(data, w); break;
                     case 0x06: w.Done(0x20, 0, 0); break;
                     default: throw new NotSupportedException("TDS packet type " + type);
                 }
@@ -210,8 +212,25 @@ class TdsSession
 
     void Batch(string sql, List<NpgsqlParameter> ps, TokenWriter w)
     {
+        var tvps = ps.Where(p => p.Value is Tvp).ToList();
         try
         {
+            bulkTable = TSql.BulkTable(sql);
+            if (bulkTable != null)
+            {
+                // insert bulk: 记下目标表,数据随后在批量导入消息中到来
+                w.Done(0, 0, 0);
+                return;
+            }
+            foreach (NpgsqlParameter tvp in tvps)
+            {
+                // 表值参数: 行放入该语句使用的临时表,语句中的 @name 读取它
+                ps.Remove(tvp);
+                string table = "tvp_" + tvp.ParameterName;
+                Exec("CREATE TEMP TABLE " + table + " OF " + ((Tvp)tvp.Value).TypeName);
+                Insert(table, null, ((Tvp)tvp.Value).Columns, ((Tvp)tvp.Value).Rows);
+                sql = System.Text.RegularExpressions.Regex.Replace(sql, "@" + tvp.ParameterName + @"\b", table, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            }
             using (var cmd = new NpgsqlCommand(TSql.Rewrite(sql), pg))
             {
                 cmd.Parameters.AddRange(ps.ToArray());
@@ -233,6 +252,43 @@ class TdsSession
         {
             w.Error(ex.Message);
             w.Done(0x02, 0, 0);
+        }
+        finally
+        {
+            foreach (NpgsqlParameter tvp in tvps)
+            {
+                Exec("DROP TABLE IF EXISTS tvp_" + tvp.ParameterName);
+            }
+        }
+    }
+
+    /// <summary>批量导入消息: 列元数据与行,插入 insert bulk 指定的表</summary>
+    void BulkLoad(byte[] data, TokenWriter w)
+    {
+        var (names, cols, rows) = new TdsReader(data, 0).ReadRows();
+        try
+        {
+            Insert(TSql.Rewrite(bulkTable), names, cols, rows);
+            w.Done(0x10, DML, rows.Count);
+        }
+        catch (NpgsqlException ex)
+        {
+            w.Error(ex.Message);
+            w.Done(0x02, 0, 0);
+        }
+    }
+
+    void Insert(string table, List<string> names, List<TypeInfo> cols, List<object[]> rows)
+    {
+        string columns = names == null ? "" : "(" + string.Join(",", names) + ")";
+        string values = string.Join(",", cols.Select((c, i) => "@c" + i));
+        foreach (object[] row in rows)
+        {
+            using (var cmd = new NpgsqlCommand("INSERT INTO " + table + columns + " VALUES (" + values + ")", pg))
+            {
+                cmd.Parameters.AddRange(cols.Select((c, i) => c.Parameter("c" + i, row[i])).ToArray());
+                cmd.ExecuteNonQuery();
+            }
         }
     }
 }
@@ -257,104 +313,141 @@ class TdsReader
 
     public NpgsqlParameter Parameter(string name)
     {
-        byte type = Byte();
-        var p = new NpgsqlParameter { ParameterName = name };
-        object v = null;
-        switch (type)
+        TypeInfo t = ReadTypeInfo();
+        if (t.Type == 0xF3)
         {
-            case 0x26: // INTN
+            return new NpgsqlParameter { ParameterName = name, Value = ReadTvp(t.TvpTypeName) };
+        }
+        return t.Parameter(name, ReadValue(t));
+    }
+
+    /// <summary>TYPE_INFO: 类型、长度和小数位</summary>
+    public TypeInfo ReadTypeInfo()
+    {
+        var t = new TypeInfo { Type = Byte() };
+        switch (t.Type)
+        {
+            case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: case 0x24:
+                t.Size = Byte();
+                break;
+            case 0x6A: case 0x6C:
+                t.Size = Byte();
                 Byte();
-                p.NpgsqlDbType = NpgsqlDbType.Integer;
-                int il = Byte();
-                if (il == 1) { v = (short)Byte(); p.NpgsqlDbType = NpgsqlDbType.Smallint; }
-                if (il == 2) { v = BitConverter.ToInt16(Take(2)); p.NpgsqlDbType = NpgsqlDbType.Smallint; }
-                if (il == 4) v = BitConverter.ToInt32(Take(4));
-                if (il == 8) { v = BitConverter.ToInt64(Take(8)); p.NpgsqlDbType = NpgsqlDbType.Bigint; }
+                t.Scale = Byte();
                 break;
-            case 0x68: // BITN
-                Byte();
-                p.NpgsqlDbType = NpgsqlDbType.Boolean;
-                if (Byte() == 1) v = Byte() != 0;
+            case 0x28:
                 break;
-            case 0x6D: // FLTN
-                Byte();
-                p.NpgsqlDbType = NpgsqlDbType.Double;
-                int fl = Byte();
-                if (fl == 4) v = (double)BitConverter.ToSingle(Take(4));
-                if (fl == 8) v = BitConverter.ToDouble(Take(8));
+            case 0x2A:
+                t.Scale = Byte();
                 break;
-            case 0x6A: // DECIMALN
-            case 0x6C: // NUMERICN
-                Byte(); Byte();
-                int scale = Byte();
-                p.NpgsqlDbType = NpgsqlDbType.Numeric;
-                int dl = Byte();
-                if (dl > 0)
-                {
-                    bool positive = Byte() == 1;
-                    var mag = new BigInteger(Take(dl - 1), isUnsigned: true);
-                    decimal m = (decimal)mag / (decimal)BigInteger.Pow(10, scale);
-                    v = positive ? m : -m;
-                }
-                break;
-            case 0x6E: // MONEYN
-                Byte();
-                p.NpgsqlDbType = NpgsqlDbType.Numeric;
-                int ml = Byte();
-                if (ml == 4) v = BitConverter.ToInt32(Take(4)) / 10000m;
-                if (ml == 8) { long hi = BitConverter.ToInt32(Take(4)); v = ((hi << 32) | BitConverter.ToUInt32(Take(4))) / 10000m; }
-                break;
-            case 0x6F: // DATETIMN
-                Byte();
-                p.NpgsqlDbType = NpgsqlDbType.Timestamp;
-                int tl = Byte();
-                if (tl == 4) v = new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(Take(2))).AddMinutes(BitConverter.ToUInt16(Take(2)));
-                if (tl == 8) v = new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(Take(4))).AddMilliseconds(Math.Round(BitConverter.ToUInt32(Take(4)) * 10 / 3.0));
-                break;
-            case 0x28: // DATE
-                p.NpgsqlDbType = NpgsqlDbType.Date;
-                if (Byte() == 3) v = DateTime.MinValue.AddDays(Int24());
-                break;
-            case 0x2A: // DATETIME2
-                int s2 = Byte();
-                p.NpgsqlDbType = NpgsqlDbType.Timestamp;
-                int l2 = Byte();
-                if (l2 > 0)
-                {
-                    var time = new BigInteger(Take(l2 - 3), isUnsigned: true);
-                    v = DateTime.MinValue.AddDays(Int24()).AddTicks((long)time * (long)Math.Pow(10, 7 - s2));
-                }
-                break;
-            case 0x24: // GUID
-                Byte();
-                p.NpgsqlDbType = NpgsqlDbType.Uuid;
-                if (Byte() == 16) v = new Guid(Take(16));
-                break;
-            case 0xE7: // NVARCHAR
-            case 0xEF: // NCHAR
-            case 0xA7: // VARCHAR
-            case 0xAF: // CHAR
-                int max = UShort();
+            case 0xE7: case 0xEF: case 0xA7: case 0xAF:
+                t.Size = UShort();
                 Take(5);
-                p.NpgsqlDbType = NpgsqlDbType.Text;
-                byte[] sb = max == 0xFFFF ? Plp() : Short();
-                if (sb != null) v = type == 0xE7 || type == 0xEF ? Encoding.Unicode.GetString(sb) : Encoding.Latin1.GetString(sb);
                 break;
-            case 0xA5: // VARBINARY
-            case 0xAD: // BINARY
-                p.NpgsqlDbType = NpgsqlDbType.Bytea;
-                v = UShort() == 0xFFFF ? Plp() : Short();
+            case 0xA5: case 0xAD:
+                t.Size = UShort();
+                break;
+            case 0xF3:
+                Unicode(Byte());
+                Unicode(Byte());
+                t.TvpTypeName = Unicode(Byte());
                 break;
             default:
-                throw new NotSupportedException("TDS parameter type 0x" + type.ToString("X2"));
+                throw new NotSupportedException("TDS type 0x" + t.Type.ToString("X2"));
         }
-        if (v == null)
+        return t;
+    }
+
+    /// <summary>一个值,NULL 为 null</summary>
+    public object ReadValue(TypeInfo t)
+    {
+        switch (t.Type)
         {
-            // 空值不带类型,由 PostgreSQL 按上下文推断 (如同 SQL Server 的隐式转换)
-            p.NpgsqlDbType = NpgsqlDbType.Unknown;
+            case 0x26: // INTN
+                int il = Byte();
+                return il == 0 ? null : il == 1 ? (short)Byte() : il == 2 ? BitConverter.ToInt16(Take(2)) : il == 4 ? BitConverter.ToInt32(Take(4)) : BitConverter.ToInt64(Take(8));
+            case 0x68: // BITN
+                return Byte() == 0 ? null : Byte() != 0;
+            case 0x6D: // FLTN
+                int fl = Byte();
+                return fl == 0 ? null : fl == 4 ? (double)BitConverter.ToSingle(Take(4)) : BitConverter.ToDouble(Take(8));
+            case 0x6A: // DECIMALN
+            case 0x6C: // NUMERICN
+                int dl = Byte();
+                if (dl == 0) return null;
+                bool positive = Byte() == 1;
+                decimal m = (decimal)new BigInteger(Take(dl - 1), isUnsigned: true) / (decimal)BigInteger.Pow(10, t.Scale);
+                return positive ? m : -m;
+            case 0x6E: // MONEYN
+                int ml = Byte();
+                if (ml == 0) return null;
+                if (ml == 4) return BitConverter.ToInt32(Take(4)) / 10000m;
+                long hi = BitConverter.ToInt32(Take(4));
+                return ((hi << 32) | BitConverter.ToUInt32(Take(4))) / 10000m;
+            case 0x6F: // DATETIMN
+                int tl = Byte();
+                if (tl == 0) return null;
+                if (tl == 4) return new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(Take(2))).AddMinutes(BitConverter.ToUInt16(Take(2)));
+                return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(Take(4))).AddMilliseconds(Math.Round(BitConverter.ToUInt32(Take(4)) * 10 / 3.0));
+            case 0x28: // DATE
+                return Byte() == 0 ? null : DateTime.MinValue.AddDays(Int24());
+            case 0x2A: // DATETIME2
+                int l2 = Byte();
+                if (l2 == 0) return null;
+                var time = new BigInteger(Take(l2 - 3), isUnsigned: true);
+                return DateTime.MinValue.AddDays(Int24()).AddTicks((long)time * (long)Math.Pow(10, 7 - t.Scale));
+            case 0x24: // GUID
+                return Byte() == 0 ? null : new Guid(Take(16));
+            case 0xA5: // VARBINARY
+            case 0xAD: // BINARY
+                return t.Size == 0xFFFF ? Plp() : Short();
+            default: // NVARCHAR, NCHAR, VARCHAR, CHAR
+                byte[] sb = t.Size == 0xFFFF ? Plp() : Short();
+                return sb == null ? null : t.Type == 0xE7 || t.Type == 0xEF ? Encoding.Unicode.GetString(sb) : Encoding.Latin1.GetString(sb);
         }
-        p.Value = v ?? DBNull.Value;
-        return p;
+    }
+
+    /// <summary>表值参数: 列的元数据 (列名为空) 和行</summary>
+    Tvp ReadTvp(string typeName)
+    {
+        var tvp = new Tvp { TypeName = typeName };
+        int count = UShort();
+        for (int i = 0; count != 0xFFFF && i < count; i++)
+        {
+            Take(6);
+            tvp.Columns.Add(ReadTypeInfo());
+            Take(Byte() * 2);
+        }
+        for (byte token = Byte(); token != 0; token = Byte())
+        {
+            Take(UShort() * (token == 0x10 ? 3 : 2));
+        }
+        while (Byte() == 0x01)
+        {
+            tvp.Rows.Add(tvp.Columns.Select(ReadValue).ToArray());
+        }
+        return tvp;
+    }
+
+    /// <summary>COLMETADATA 与 ROW 令牌 (批量导入的数据)</summary>
+    public (List<string>, List<TypeInfo>, List<object[]>) ReadRows()
+    {
+        var names = new List<string>();
+        var cols = new List<TypeInfo>();
+        var rows = new List<object[]>();
+        Byte();
+        int count = UShort();
+        for (int i = 0; i < count; i++)
+        {
+            Take(6);
+            cols.Add(ReadTypeInfo());
+            names.Add(Unicode(Byte()));
+        }
+        while (Byte() == 0xD1)
+        {
+            rows.Add(cols.Select(ReadValue).ToArray());
+        }
+        return (names, cols, rows);
     }
 
     int Int24() => Byte() | (Byte() << 8) | (Byte() << 16);
@@ -380,6 +473,38 @@ class TdsReader
         }
         return ms.ToArray();
     }
+}
+
+class TypeInfo
+{
+    public byte Type;
+    public int Size;
+    public int Scale;
+    public string TvpTypeName;
+
+    public NpgsqlDbType DbType => Type switch
+    {
+        0x26 => Size == 8 ? NpgsqlDbType.Bigint : Size == 4 ? NpgsqlDbType.Integer : NpgsqlDbType.Smallint,
+        0x68 => NpgsqlDbType.Boolean,
+        0x6D => NpgsqlDbType.Double,
+        0x6A or 0x6C or 0x6E => NpgsqlDbType.Numeric,
+        0x6F or 0x2A => NpgsqlDbType.Timestamp,
+        0x28 => NpgsqlDbType.Date,
+        0x24 => NpgsqlDbType.Uuid,
+        0xA5 or 0xAD => NpgsqlDbType.Bytea,
+        _ => NpgsqlDbType.Text
+    };
+
+    // 空值不带类型,由 PostgreSQL 按上下文推断 (如同 SQL Server 的隐式转换)
+    public NpgsqlParameter Parameter(string name, object value) =>
+        new NpgsqlParameter(name, value == null ? NpgsqlDbType.Unknown : DbType) { Value = value ?? DBNull.Value };
+}
+
+class Tvp
+{
+    public string TypeName;
+    public List<TypeInfo> Columns = new List<TypeInfo>();
+    public List<object[]> Rows = new List<object[]>();
 }
 
 /// <summary>写 TDS 的令牌流</summary>
@@ -461,9 +586,10 @@ class TokenWriter
             rows.Add(row);
         }
         var cols = new Column[n];
+        var schema = reader.GetColumnSchema();
         for (int i = 0; i < n; i++)
         {
-            cols[i] = new Column(reader.GetName(i), reader.GetFieldType(i), rows.Select(r => r[i]).Where(v => v != null));
+            cols[i] = new Column(reader.GetName(i), reader.GetFieldType(i), schema[i].NumericScale, rows.Select(r => r[i]).Where(v => v != null));
         }
         Byte(0x81);
         UShort(n);
@@ -524,7 +650,7 @@ class TokenWriter
         readonly int size;
         readonly bool plp;
 
-        public Column(string name, Type type, IEnumerable<object> values)
+        public Column(string name, Type type, int? scale, IEnumerable<object> values)
         {
             this.name = name;
             this.type = type;
@@ -538,7 +664,7 @@ class TokenWriter
             else if (type == typeof(decimal))
             {
                 tds = 0x6A;
-                size = Math.Min(20, values.Select(v => (decimal.GetBits((decimal)v)[3] >> 16) & 0xFF).DefaultIfEmpty(0).Max());
+                size = scale ?? Math.Min(20, values.Select(v => (decimal.GetBits((decimal)v)[3] >> 16) & 0xFF).DefaultIfEmpty(0).Max());
             }
             else if (type == typeof(DateTime)) tds = 0x2A;
             else if (type == typeof(Guid)) tds = 0x24;
