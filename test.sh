@@ -8,4 +8,5 @@ mysqladmin ping >/dev/null 2>&1 || service mariadb start >/dev/null
 mysql -e "CREATE DATABASE IF NOT EXISTS cloud_test; CREATE USER IF NOT EXISTS 'cloud'@'%' IDENTIFIED BY 'cloud'; GRANT ALL ON cloud_test.* TO 'cloud'@'%';"
 bash stubs/start.sh
 
+export MONO_IOMAP=all
 dotnet test tests/Cloud.Public.Tests.csproj "$@"
