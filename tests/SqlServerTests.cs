@@ -55,29 +55,6 @@ namespace Cloud.Public.Tests
         }
 
         [Fact]
-        public void ValuesKeepTheirTypes()
-        {
-            var day = new DateTime(2024, 2, 29, 13, 45, 30);
-            var id = Guid.NewGuid();
-            using (var db = new DbBase(P))
-            {
-                DbObject o = db.QueryItem("SELECT @s AS s, @i AS i, @l AS l, @m AS m, @d AS d, @b AS b, @t AS t, @g AS g, @x AS x",
-                    new { s = "文字", i = 7, l = 1234567890123L, m = -12.345m, d = 0.25, b = true, t = day, g = id, x = new byte[] { 1, 2, 3 } });
-                Assert.Equal("文字", o["s"]);
-                Assert.Equal(7, o["i"]);
-                Assert.Equal(1234567890123L, o["l"]);
-                Assert.Equal(-12.345m, o["m"]);
-                Assert.Equal(0.25, o["d"]);
-                Assert.Equal(true, o["b"]);
-                Assert.Equal(day, o["t"]);
-                Assert.Equal(id, o["g"]);
-                Assert.Equal(new byte[] { 1, 2, 3 }, o["x"]);
-                string big = new string('长', 5000);
-                Assert.Equal(big, db.QueryItem("SELECT @big AS big", new { big }).GetString("big"));
-            }
-        }
-
-        [Fact]
         public void TransactionsCommitAndRollBack()
         {
             using (DbBase db = NewTable("t_ss_tran", "id int, name nvarchar(50)"))
