@@ -327,7 +327,7 @@ class TdsReader
         var t = new TypeInfo { Type = Byte() };
         switch (t.Type)
         {
-            case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: case 0x24:
+            case 0x26: case 0x68: case 0x6D: case 0x6F: case 0x24:
                 t.Size = Byte();
                 break;
             case 0x6A: case 0x6C:
@@ -335,16 +335,14 @@ class TdsReader
                 Byte();
                 t.Scale = Byte();
                 break;
-            case 0x28:
-                break;
             case 0x2A:
                 t.Scale = Byte();
                 break;
-            case 0xE7: case 0xEF: case 0xA7: case 0xAF:
+            case 0xE7:
                 t.Size = UShort();
                 Take(5);
                 break;
-            case 0xA5: case 0xAD:
+            case 0xA5:
                 t.Size = UShort();
                 break;
             case 0xF3:
@@ -378,19 +376,10 @@ class TdsReader
                 bool positive = Byte() == 1;
                 decimal m = (decimal)new BigInteger(Take(dl - 1), isUnsigned: true) / (decimal)BigInteger.Pow(10, t.Scale);
                 return positive ? m : -m;
-            case 0x6E: // MONEYN
-                int ml = Byte();
-                if (ml == 0) return null;
-                if (ml == 4) return BitConverter.ToInt32(Take(4)) / 10000m;
-                long hi = BitConverter.ToInt32(Take(4));
-                return ((hi << 32) | BitConverter.ToUInt32(Take(4))) / 10000m;
             case 0x6F: // DATETIMN
                 int tl = Byte();
                 if (tl == 0) return null;
-                if (tl == 4) return new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(Take(2))).AddMinutes(BitConverter.ToUInt16(Take(2)));
                 return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(Take(4))).AddMilliseconds(Math.Round(BitConverter.ToUInt32(Take(4)) * 10 / 3.0));
-            case 0x28: // DATE
-                return Byte() == 0 ? null : DateTime.MinValue.AddDays(Int24());
             case 0x2A: // DATETIME2
                 int l2 = Byte();
                 if (l2 == 0) return null;
@@ -399,11 +388,10 @@ class TdsReader
             case 0x24: // GUID
                 return Byte() == 0 ? null : new Guid(Take(16));
             case 0xA5: // VARBINARY
-            case 0xAD: // BINARY
                 return t.Size == 0xFFFF ? Plp() : Short();
-            default: // NVARCHAR, NCHAR, VARCHAR, CHAR
+            default: // NVARCHAR
                 byte[] sb = t.Size == 0xFFFF ? Plp() : Short();
-                return sb == null ? null : t.Type == 0xE7 || t.Type == 0xEF ? Encoding.Unicode.GetString(sb) : Encoding.Latin1.GetString(sb);
+                return sb == null ? null : Encoding.Unicode.GetString(sb);
         }
     }
 
@@ -487,11 +475,10 @@ class TypeInfo
         0x26 => Size == 8 ? NpgsqlDbType.Bigint : Size == 4 ? NpgsqlDbType.Integer : NpgsqlDbType.Smallint,
         0x68 => NpgsqlDbType.Boolean,
         0x6D => NpgsqlDbType.Double,
-        0x6A or 0x6C or 0x6E => NpgsqlDbType.Numeric,
+        0x6A or 0x6C => NpgsqlDbType.Numeric,
         0x6F or 0x2A => NpgsqlDbType.Timestamp,
-        0x28 => NpgsqlDbType.Date,
         0x24 => NpgsqlDbType.Uuid,
-        0xA5 or 0xAD => NpgsqlDbType.Bytea,
+        0xA5 => NpgsqlDbType.Bytea,
         _ => NpgsqlDbType.Text
     };
 
