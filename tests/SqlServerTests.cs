@@ -111,7 +111,10 @@ namespace Cloud.Public.Tests
                 Assert.Equal(-1, db.InsertMerge("t_ss_merge", new { id = 2 }, null));
                 Assert.Equal(1, db.UpdateMerge("t_ss_merge", new { id = 9, qty = 5 }, new { code = "A" }));
                 Assert.Equal(1, db.UpdateMerge("t_ss_merge", new { id = 3, qty = 6 }, new { code = "B" }));
-                Assert.Equal(new[] { "A:1:5", "B:3:6" }, db.Query("SELECT code, id, qty FROM t_ss_merge ORDER BY code").ConvertAll(r => r.GetString("code") + ":" + r.GetInt32("id") + ":" + r.GetInt32("qty")));
+                Assert.Equal(1, db.InsertMerge("t_ss_merge", new { id = 4, code = (string)null, qty = (int?)null }, new { id = 4 }));
+                Assert.True(db.Exists("t_ss_merge", "id=4 and code is null and qty is null"));
+                Assert.Equal(1, db.UpdateMerge("t_ss_merge", new { qty = (int?)null, code = "C" }, new { id = 4 }));
+                Assert.Equal(new[] { "A:1:5", "B:3:6", "C:4:" }, db.Query("SELECT code, id, qty FROM t_ss_merge ORDER BY code").ConvertAll(r => r.GetString("code") + ":" + r.GetInt32("id") + ":" + r.GetString("qty")));
             }
         }
     }

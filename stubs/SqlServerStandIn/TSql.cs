@@ -28,6 +28,9 @@ static class TSql
         sql = Regex.Replace(sql, @"\boffset\s+(\([^)]*\)\s*\*\s*\d+)\s+rows\b", "offset ($1) rows", I);
         // MERGE t AS ... -> MERGE INTO t AS ...; UPDATE SET 中的列不带表别名
         sql = Regex.Replace(sql, @"\bmerge\s+(?!into\b)", "merge into ", I);
+        // USING (SELECT @x AS x, ...) 中的值取目标表同名列的类型: 否则 NULL 参数在 PostgreSQL 中被当作 text
+        sql = Regex.Replace(sql, @"(\bmerge\s+into\s+([\w.]+)\s+as\s+\w+\s+using\s*\(\s*select\s+)(.*?)(\)\s*as\b)",
+            m => m.Groups[1].Value + Regex.Replace(m.Groups[3].Value, @"@(\w+)\s+as\s+(\w+)", "coalesce(@$1, (null::" + m.Groups[2].Value + ").$2) as $2", I) + m.Groups[4].Value, I);
         sql = Regex.Replace(sql, @"(\bthen\s+update\s+set\s+)(.*?)(?=\s+when\b|;|$)",
             m => m.Groups[1].Value + Regex.Replace(m.Groups[2].Value, @"\b\w+\.(\w+)\s*=", "$1="), I);
         if (Regex.IsMatch(sql, @"\b(create|alter)\s+(table|type)\b", I))
