@@ -3,7 +3,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 
-redis-cli -h 127.0.0.1 ping >/dev/null 2>&1 || redis-server --bind 127.0.0.1 --port 6379 --daemonize yes >/dev/null
+redis-cli -h 127.0.0.1 ping >/dev/null 2>&1 || redis-server --bind 127.0.0.1 --port 6379 --save '' --daemonize yes >/dev/null
 mysqladmin ping >/dev/null 2>&1 || service mariadb start >/dev/null
 mysql -e "CREATE DATABASE IF NOT EXISTS cloud_test; CREATE USER IF NOT EXISTS 'cloud'@'%' IDENTIFIED BY 'cloud'; GRANT ALL ON cloud_test.* TO 'cloud'@'%';"
 bash stubs/start.sh

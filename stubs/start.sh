@@ -13,9 +13,12 @@ CREATE DATABASE cloud OWNER cloud;
 SQL
 PGPASSWORD=cloud psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -U cloud -d cloud -f stubs/SqlServerStandIn/setup.sql
 
-pkill -f SqlServerStandIn.dll || true
+# 只停止上次由本脚本启动的替身 (进程号记在编译输出旁)
+pidfile=stubs/SqlServerStandIn/bin/standin.pid
+if [ -f "$pidfile" ]; then kill "$(cat "$pidfile")" 2>/dev/null || true; rm -f "$pidfile"; fi
 dotnet build -v q -nologo stubs/SqlServerStandIn -o stubs/SqlServerStandIn/bin/out >/dev/null
 setsid dotnet stubs/SqlServerStandIn/bin/out/SqlServerStandIn.dll 14330 >/tmp/standin.log 2>&1 < /dev/null &
+echo $! > "$pidfile"
 for i in $(seq 30); do (echo > /dev/tcp/127.0.0.1/14330) 2>/dev/null && break; sleep 1; done
 
 csharp -r:System.Data.dll -e 'var c = new System.Data.SqlClient.SqlConnection("Data Source=127.0.0.1,14330;Initial Catalog=cloud_base;User ID=sa;Password=sa"); c.Open(); new System.Data.SqlClient.SqlCommand(System.IO.File.ReadAllText("src/schema.sql"), c).ExecuteNonQuery(); c.Close();' >/dev/null

@@ -43,15 +43,16 @@ namespace Cloud.Public.Tests
         [Fact]
         public void DesRoundTripsStringsAndFiles()
         {
-            string secret = DESHelper.Encrypt("订单 123");
-            Assert.DoesNotContain("+", secret);
-            Assert.Equal("订单 123", DESHelper.Decrypt(secret));
+            // Base64 中的 '+' 写成 '_'
+            string secret = DESHelper.Encrypt("订单 12");
+            Assert.Equal("PdVxjdk2u73d_WD0pkEJUQ==", secret);
+            Assert.Equal("订单 12", DESHelper.Decrypt(secret));
             string s;
             Assert.True(DESHelper.TryDecrypt(secret, out s));
-            Assert.Equal("订单 123", s);
+            Assert.Equal("订单 12", s);
             Assert.False(DESHelper.TryDecrypt("not secret", out s));
             Assert.Equal("not secret", s);
-            Assert.NotEqual(secret, DESHelper.Encrypt("订单 123", "12345678"));
+            Assert.NotEqual(secret, DESHelper.Encrypt("订单 12", "12345678"));
             Assert.Equal("", DESHelper.Encrypt("x", "short"));
 
             string file = Path.GetTempFileName();

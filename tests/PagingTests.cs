@@ -1,8 +1,8 @@
 using Cloud.Public.Entity;
-using System.Collections.Specialized;
-using System.Configuration;
+using System;
+using System.IO;
 using System.Linq;
-using System.Reflection;
+using System.Xml.Linq;
 using Xunit;
 
 namespace Cloud.Public.Tests
@@ -10,16 +10,6 @@ namespace Cloud.Public.Tests
     // 任务 15: 分页; 任务 16: 表锁检查
     public class PagingTests
     {
-        static void SetDatabaseVersion(string version)
-        {
-            // 在测试进程中改 ConfigHelper 读取的 appSettings (Mono 的 AppSettingsReader 把它存在字段 appSettings 中)
-            var reader = new AppSettingsReader();
-            typeof(ConfigHelper).GetField("sr", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, reader);
-            var settings = (NameValueCollection)typeof(AppSettingsReader).GetField("appSettings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(reader);
-            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, false);
-            settings["database_version"] = version;
-        }
-
         static DbBase NewPageTable()
         {
             DbBase db = SqlServerTests.NewTable("t_ss_page", "id int, grp int");
@@ -38,29 +28,20 @@ namespace Cloud.Public.Tests
             return rows.AsArray<int>("id");
         }
 
-        [Theory]
-        [InlineData("")]
-        [InlineData("2016")]
-        public void PageQueryReturnsTheRequestedPage(string version)
+        /// <summary>在宿主为它指定配置文件的应用程序域中分页,返回各次分页的结果</summary>
+        public class PageProbe : MarshalByRefObject
         {
-            SetDatabaseVersion(version);
-            try
+            public object[] Run()
             {
                 using (DbBase db = NewPageTable())
                 {
                     DbPageTable plain = db.PageQuery(Page(2), new { top = 10 });
-                    Assert.Equal(new[] { 5, 6, 7, 8 }, Ids(plain.Data));
-                    Assert.Equal(10, plain.RecordCount);
-                    Assert.Equal(version == "2016" ? 0 : 5, plain.Data.Min(r => r.GetInt32("sys_row_number")));
-                    Assert.Equal(new[] { 9, 10 }, Ids(db.PageQuery(Page(3), new { top = 10 }).Data));
 
                     DbPageTable inner = Page(1);
                     inner.IsInnerQuery = true;
                     inner.InnerFields = "g.gname";
                     inner.InnerSql = "join t_ss_grp g on g.gid = maintable.grp";
                     inner = db.PageQuery(inner, new { top = 10 });
-                    Assert.Equal(new[] { "odd", "even", "odd", "even" }, inner.Data.OrderBy(r => r.GetInt32("id")).Select(r => r.GetString("gname")));
-                    Assert.Equal(10, inner.RecordCount);
 
                     DbPageTable temp = Page(2);
                     temp.IsTempQuery = true;
@@ -68,26 +49,60 @@ namespace Cloud.Public.Tests
                     temp.InnerFields = "g.gname";
                     temp.InnerSql = "join t_ss_grp g on g.gid = maintable.grp";
                     temp = db.PageQuery(temp, new { top = 10 });
-                    Assert.Equal(new[] { 5, 6, 7, 8 }, Ids(temp.Data).OrderBy(i => i));
-                    Assert.Equal(10, temp.RecordCount);
-                    Assert.Equal(4, db.QueryTable("select * from " + temp.MainTempTable).Rows.Count);
 
                     DbPageTable exec = Page(3);
                     exec.MainTempTable = CloudHelper.TempTable();
                     exec = db.PageExecTempTable(exec, new { top = 10 });
-                    Assert.Equal(new[] { 9, 10 }, Ids(db.Query("select id from " + exec.MainTempTable + " order by id")));
-                    Assert.Equal(10, exec.RecordCount);
 
                     DbPageTable delphi = Page(2);
                     delphi.IsDelphiQuery = true;
                     delphi = db.PageQuery(delphi, new { top = 10 });
-                    Assert.Contains("id <= :top", delphi.DelphiSql);
-                    Assert.Null(delphi.Data);
+
+                    return new object[] { Ids(plain.Data), plain.RecordCount, plain.Data.Min(r => r.GetInt32("sys_row_number")), Ids(db.PageQuery(Page(3), new { top = 10 }).Data),
+                        inner.Data.OrderBy(r => r.GetInt32("id")).Select(r => r.GetString("gname")).ToArray(), inner.RecordCount,
+                        Ids(temp.Data).OrderBy(i => i).ToArray(), temp.RecordCount, db.QueryTable("select * from " + temp.MainTempTable).Rows.Count,
+                        Ids(db.Query("select id from " + exec.MainTempTable + " order by id")), exec.RecordCount, delphi.DelphiSql, delphi.Data == null };
                 }
+            }
+        }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData("2016")]
+        public void PageQueryReturnsTheRequestedPage(string version)
+        {
+            // 测试的配置文件,只把 database_version 换成 version
+            string config = Path.GetTempFileName();
+            XDocument doc = XDocument.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+            doc.Descendants("add").First(e => (string)e.Attribute("key") == "database_version").SetAttributeValue("value", version);
+            doc.Save(config);
+            AppDomain domain = AppDomain.CreateDomain("paging" + version, null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            try
+            {
+                object[] r = ((PageProbe)domain.CreateInstanceAndUnwrap(typeof(PageProbe).Assembly.FullName, typeof(PageProbe).FullName)).Run();
+                // 普通分页
+                Assert.Equal(new[] { 5, 6, 7, 8 }, r[0]);
+                Assert.Equal(10, r[1]);
+                Assert.Equal(version == "2016" ? 0 : 5, r[2]);
+                Assert.Equal(new[] { 9, 10 }, r[3]);
+                // 内连接
+                Assert.Equal(new[] { "odd", "even", "odd", "even" }, r[4]);
+                Assert.Equal(10, r[5]);
+                // 临时表
+                Assert.Equal(new[] { 5, 6, 7, 8 }, r[6]);
+                Assert.Equal(10, r[7]);
+                Assert.Equal(4, r[8]);
+                // PageExecTempTable
+                Assert.Equal(new[] { 9, 10 }, r[9]);
+                Assert.Equal(10, r[10]);
+                // Delphi
+                Assert.Contains("id <= :top", (string)r[11]);
+                Assert.True((bool)r[12]);
             }
             finally
             {
-                SetDatabaseVersion("");
+                AppDomain.Unload(domain);
+                File.Delete(config);
             }
         }
 

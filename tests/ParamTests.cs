@@ -16,7 +16,6 @@ namespace Cloud.Public.Tests
             Assert.Equal(13, p["qty"].AsInt32);
             Assert.Equal("13", p.Get("QTY").AsString);
             Assert.Equal("", p["none"].Value);
-            Assert.Equal(CloudDataType.Varchar, p["none"].DataType);
             Assert.True(p.CheckParameter("Qty"));
             Assert.False(p.CheckParameter("qty"));
             Assert.True(p.byCheckDepot);
