@@ -79,6 +79,8 @@ namespace Cloud.Public.Tests
             Assert.Equal("\"{\\\"k\\\":1}|no connection\"", DllHelper.InvokeParamJson(Api(typeof(OrderBusiness).FullName, "Who"), "{\"k\":1}").Data);
             Assert.Contains("\"k\": 1", DllHelper.InvokeParamJson(Api(typeof(PlainBusiness).FullName, "FromJson"), "{\"k\":1}").Data);
             Assert.Equal(typeof(PlainBusiness).FullName, DllHelper.ClassLocalInstance(Dll, typeof(PlainBusiness).FullName).GetType().FullName);
+            // 同一个 dll 只加载一次: 每次得到的是同一个类型
+            Assert.Same(DllHelper.ClassLocalInstance(Dll, typeof(PlainBusiness).FullName).GetType(), DllHelper.ClassLocalInstance(Dll, typeof(PlainBusiness).FullName).GetType());
             Assert.IsType<PlainBusiness>(DllHelper.ClassInstance(Dll, typeof(PlainBusiness).FullName));
         }
 

@@ -52,8 +52,11 @@ namespace Cloud.Public.Tests
             Assert.Equal("订单 12", s);
             Assert.False(DESHelper.TryDecrypt("not secret", out s));
             Assert.Equal("not secret", s);
+            // 含 '_' 而无法解密的字符串原样返回,不算成功
+            Assert.False(DESHelper.TryDecrypt("not_secret", out s));
+            Assert.Equal("not_secret", s);
             Assert.NotEqual(secret, DESHelper.Encrypt("订单 12", "12345678"));
-            Assert.Equal("", DESHelper.Encrypt("x", "short"));
+            Assert.ThrowsAny<Exception>(() => DESHelper.Encrypt("x", "short"));
 
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "file body");

@@ -14,6 +14,7 @@ namespace Cloud.Public.Helper
             byte[] buffer = Encoding.UTF8.GetBytes(password);
             //3.调用ComputeHash方法进行加密
             byte[] newBuffer = md5.ComputeHash(buffer);
+            md5.Dispose();
             //    4.取出结果，将字节转换为字符 
             for (int i = 0; i < newBuffer.Length; i++)
             {

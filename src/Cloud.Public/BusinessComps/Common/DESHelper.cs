@@ -74,7 +74,7 @@ namespace Cloud.Public
                 }
                 catch
                 {
-                    return "";
+                    throw;
                 }
             }
         }
@@ -93,8 +93,7 @@ namespace Cloud.Public
             {
                 try
                 {
-                    encryptedString = encryptedString.Replace("_", "+");
-                    byte[] inData = Convert.FromBase64String(encryptedString);
+                    byte[] inData = Convert.FromBase64String(encryptedString.Replace("_", "+"));
                     using (CryptoStream cs = new CryptoStream(ms, des.CreateDecryptor(btKey, btIV), CryptoStreamMode.Write))
                     {
                         cs.Write(inData, 0, inData.Length);

@@ -182,7 +182,7 @@ namespace Cloud.Public
         /// <returns></returns>
         public static object ClassLocalInstance(string dllname, string classname)
         {
-            return Assembly.Load(File.ReadAllBytes(dllname)).CreateInstance(classname); // 创建指定类的实例 
+            return Assembly.LoadFrom(dllname).CreateInstance(classname); // 创建指定类的实例 (同一文件只加载一次)
         }
         /// <summary>
         /// 调用默认方法 
