@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using Xunit;
 
 namespace Cloud.Public.Tests
@@ -35,11 +37,30 @@ namespace Cloud.Public.Tests
             Assert.Equal(CloudHelper.DbKey(), CloudHelper.BaseDBKey());
         }
 
+        static void CheckEmptyKey()
+        {
+            AppDomain.CurrentDomain.SetData("empty", CloudHelper.CheckKey(""));
+        }
+
         [Fact]
         public void KeysAndSignsAreChecked()
         {
             Assert.True(CloudHelper.CheckKey("test-app-key"));
             Assert.False(CloudHelper.CheckKey("other"));
+            // 没有配置 AppKey 时,空的键也不通过
+            string config = Path.GetTempFileName();
+            File.WriteAllText(config, "<configuration />");
+            AppDomain domain = AppDomain.CreateDomain("nokey", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            try
+            {
+                domain.DoCallBack(CheckEmptyKey);
+                Assert.False((bool)domain.GetData("empty"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                File.Delete(config);
+            }
             string sign = Helper.MD5Helper.Encrypt32("SIGN_SALT_PLACEHOLDER|k1");
             Assert.True(CloudHelper.CheckSign(sign, "k1"));
             Assert.False(CloudHelper.CheckSign(sign, "k2"));

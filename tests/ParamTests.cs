@@ -46,15 +46,20 @@ namespace Cloud.Public.Tests
         public void PowerSqlUsesPowerDbAndUserId()
         {
             var p = new CloudParamEntity { UserId = "8" };
-            Assert.Equal("select power.id from cloud_power.dbo.power_dpt8 as power where access = 1", p.GetDepot(0, null));
-            Assert.Equal("select power.id from cloud_power.dbo.power_sty8 as power where access = 1 and selection=1 and power.id=t.style_id", p.GetStyle(1, "t.style_id"));
-            Assert.Contains(".dbo.power_outdpt8 ", p.GetOutdpt(0, ""));
-            Assert.Contains(".dbo.power_setdpt8 ", p.GetSetdpt(0, ""));
-            Assert.Contains(".dbo.power_getdpt8 ", p.GetGetdpt(0, ""));
-            Assert.Contains(".dbo.power_jms8 ", p.GetMerchant(0, ""));
-            Assert.Contains(".dbo.power_supp8 ", p.GetSupplier(0, ""));
-            Assert.Equal("cloud_power.dbo.power_jms8", p.PowerJmsTable);
-            Assert.Equal("cloud_power.dbo.power_supp8", p.PowerSuppTable);
+            // 用户编号只作为 [] 内的表名
+            Assert.Equal("select power.id from cloud_power.dbo.[power_dpt8] as power where access = 1", p.GetDepot(0, null));
+            Assert.Equal("select power.id from cloud_power.dbo.[power_sty8] as power where access = 1 and selection=1 and power.id=t.style_id", p.GetStyle(1, "t.style_id"));
+            Assert.Contains(".dbo.[power_outdpt8] ", p.GetOutdpt(0, ""));
+            Assert.Contains(".dbo.[power_setdpt8] ", p.GetSetdpt(0, ""));
+            Assert.Contains(".dbo.[power_getdpt8] ", p.GetGetdpt(0, ""));
+            Assert.Contains(".dbo.[power_jms8] ", p.GetMerchant(0, ""));
+            Assert.Contains(".dbo.[power_supp8] ", p.GetSupplier(0, ""));
+            Assert.Equal("cloud_power.dbo.[power_jms8]", p.PowerJmsTable);
+            Assert.Equal("cloud_power.dbo.[power_supp8]", p.PowerSuppTable);
+            Assert.Equal("cloud_power.dbo.[power_sty8]", p.PowerStyleTable);
+            Assert.Equal("cloud_power.dbo.[power_dpt8]", p.PowerDepotTable);
+            Assert.Equal("cloud_power.dbo.[power_setdpt8]", p.PowerSetdptTable);
+            Assert.Equal("cloud_power.dbo.[power_getdpt8]", p.PowerGetdptTable);
         }
 
         [Fact]

@@ -218,7 +218,7 @@ namespace Cloud.Public
                 if (fpagesize == 0)
                 {
                     int val = 20;
-                    int.TryParse(ConfigHelper.GetValue("PageSize"), out val);
+                    if (!int.TryParse(ConfigHelper.GetValue("PageSize"), out val)) val = 20;
                     fpagesize = val;
                 }  
                 return fpagesize;
@@ -273,7 +273,7 @@ namespace Cloud.Public
         }
         public void Set(string key, string value, CloudDataType datatype = CloudDataType.Varchar)
         {
-            int idd = Items.FindIndex((m) => { return m.Key == key; });
+            int idd = Items.FindIndex((m) => { return string.Equals(m.Key, key, StringComparison.OrdinalIgnoreCase); });
             if (idd > -1)
             {
                 Items[idd].Value = value;
@@ -426,27 +426,34 @@ namespace Cloud.Public
         {
             return Cloud.Public.Helper.MD5Helper.Encrypt32(CloudHelper.BaseDBKey() + str).ToUpper();
         }
+        /// <summary>
+        /// 当前用户的权限表名: 用户编号放在 [] 内,只作为表名的一部分
+        /// </summary>
+        private string PowerTable(string name)
+        {
+            return CloudHelper.PowerDB() + ".dbo.[" + name + (UserId + "").Replace("]", "]]") + "]";
+        }
         [JsonIgnore]
         public string PowerStyleTable
         {
-            get { return CloudHelper.PowerDB() + ".dbo.power_sty" + UserId; }
+            get { return PowerTable("power_sty"); }
         }
 
         [JsonIgnore]
         public string PowerDepotTable
         {
-            get { return CloudHelper.PowerDB() + ".dbo.power_dpt" + UserId; }
+            get { return PowerTable("power_dpt"); }
         }
         [JsonIgnore]
         public string PowerSetdptTable
         {
-            get { return CloudHelper.PowerDB() + ".dbo.power_setdpt" + UserId; }
+            get { return PowerTable("power_setdpt"); }
         }
 
         [JsonIgnore]
         public string PowerGetdptTable
         {
-            get { return CloudHelper.PowerDB() + ".dbo.power_getdpt" + UserId; }
+            get { return PowerTable("power_getdpt"); }
         }
 
         [JsonIgnore]
@@ -454,7 +461,7 @@ namespace Cloud.Public
         {
             get
             {
-                return CloudHelper.PowerDB() + ".dbo.power_jms" + UserId;
+                return PowerTable("power_jms");
             }
         }
         [JsonIgnore]
@@ -462,7 +469,7 @@ namespace Cloud.Public
         {
             get
             {
-                return CloudHelper.PowerDB() + ".dbo.power_supp" + UserId;
+                return PowerTable("power_supp");
             }
         }
         /// <summary>
@@ -486,7 +493,7 @@ namespace Cloud.Public
         /// <param name="selection">1可选择项目</param>
         public string GetDepot(int selection, string wherefield)
         {
-            string sql = "select power.id from "+ CloudHelper.PowerDB()+".dbo.power_dpt" + UserId + " as power where access = 1";
+            string sql = "select power.id from " + PowerTable("power_dpt") + " as power where access = 1";
             if (selection != 0)
             {
                 sql += " and selection=1";
@@ -504,7 +511,7 @@ namespace Cloud.Public
         /// <param name="selection">1可选择项目</param>
         public string GetOutdpt(int selection, string wherefield)
         {
-            string sql = "select power.id from " + CloudHelper.PowerDB() + ".dbo.power_outdpt" + UserId + " as power where access = 1";
+            string sql = "select power.id from " + PowerTable("power_outdpt") + " as power where access = 1";
             if (selection != 0)
             {
                 sql += " and selection=1";
@@ -517,7 +524,7 @@ namespace Cloud.Public
         }
         public string GetSetdpt(int selection, string wherefield)
         {
-            string sql = "select power.id from " + CloudHelper.PowerDB() + ".dbo.power_setdpt" + UserId + " as power where access = 1";
+            string sql = "select power.id from " + PowerTable("power_setdpt") + " as power where access = 1";
             if (selection != 0)
             {
                 sql += " and selection=1";
@@ -530,7 +537,7 @@ namespace Cloud.Public
         }
         public string GetMerchant(int selection, string wherefield)
         {
-            string sql = "select power.id from " + CloudHelper.PowerDB() + ".dbo.power_jms" + UserId + " as power where access = 1";
+            string sql = "select power.id from " + PowerTable("power_jms") + " as power where access = 1";
             if (selection != 0)
             {
                 sql += " and selection=1";
@@ -543,7 +550,7 @@ namespace Cloud.Public
         }
         public string GetStyle(int selection, string wherefield)
         {
-            string sql = "select power.id from " + CloudHelper.PowerDB() + ".dbo.power_sty" + UserId + " as power where access = 1";
+            string sql = "select power.id from " + PowerTable("power_sty") + " as power where access = 1";
             if (selection != 0)
             {
                 sql += " and selection=1";
@@ -557,7 +564,7 @@ namespace Cloud.Public
 
         public string GetSupplier(int selection, string wherefield)
         {
-            string sql = "select power.id from " + CloudHelper.PowerDB() + ".dbo.power_supp" + UserId + " as power where access = 1";
+            string sql = "select power.id from " + PowerTable("power_supp") + " as power where access = 1";
             if (selection != 0)
             {
                 sql += " and selection=1";
@@ -575,7 +582,7 @@ namespace Cloud.Public
         /// <param name="selection">1可选择项目</param>
         public string GetGetdpt(int selection, string wherefield)
         {
-            string sql = "select power.id from " + CloudHelper.PowerDB() + ".dbo.power_getdpt" + UserId + " as power where access = 1";
+            string sql = "select power.id from " + PowerTable("power_getdpt") + " as power where access = 1";
             if (selection != 0)
             {
                 sql += " and selection=1";

@@ -188,7 +188,7 @@ namespace Cloud.Public
         /// </summary>
         public static bool CheckKey(string key)
         {
-            if (_key() == key)
+            if (!string.IsNullOrEmpty(key) && _key() == key)
             {
                 return true;
             }

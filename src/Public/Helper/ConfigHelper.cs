@@ -50,6 +50,7 @@ namespace Cloud.Public
             catch (ConfigurationErrorsException)
             {
                 Console.WriteLine("没有权限更新配置文件！");
+                throw;
             }
         }
         /// <summary>
@@ -108,6 +109,7 @@ namespace Cloud.Public
             catch (ConfigurationErrorsException)
             {
                 Console.WriteLine("没有权限更新配置文件！");
+                throw;
             }
         }
 
