@@ -27,6 +27,18 @@ namespace Cloud.Public.Tests
                 Assert.Equal(new[] { 1.25m, 10m, -0.5m }, rows.AsArray<decimal>("price"));
                 Assert.Equal(new DateTime(2024, 1, 3, 4, 5, 6), rows[1].GetDateTime("day"));
                 Assert.Equal(DBNull.Value, rows[2]["day"]);
+                // 连接未打开时先打开; 事务中导入的行随事务回滚; 事务结束后照常导入
+                using (var fresh = new DbBase(SqlServerTests.P))
+                {
+                    fresh.UpdateBatch("t_ss_bulk", dt);
+                    fresh.BeginTransaction();
+                    fresh.UpdateBatch("t_ss_bulk", dt);
+                    fresh.Rollback();
+                    fresh.BeginTransaction();
+                    fresh.Commit();
+                    fresh.UpdateBatch("t_ss_bulk", dt);
+                }
+                Assert.Equal(9, db.GetRowsCount("t_ss_bulk"));
             }
         }
 
@@ -47,6 +59,10 @@ namespace Cloud.Public.Tests
                 db.AddParameterKeyList("@keys", keys.AsTableForKey("code"));
                 Assert.Equal(new[] { 33 }, db.Query("SELECT t.qty + a.add_qty AS total FROM t_ss_tvp t JOIN @adds a ON a.code = t.code JOIN @keys k ON k.id = t.code").AsArray<int>("total"));
                 Assert.Equal(new[] { "B", "C" }, db.Query("SELECT t.code FROM t_ss_tvp t WHERE t.code IN (SELECT id FROM @keys) AND t.qty > @min ORDER BY 1", new { min = 0 }).AsArray<string>("code"));
+                // 表值参数在 QueryTable、QueryDataSet 之后还能用于下一条语句
+                Assert.Equal(2, db.QueryTable("SELECT id FROM @keys").Rows.Count);
+                Assert.Equal(2, db.QueryDataSet("SELECT id FROM @keys").Tables[0].Rows.Count);
+                Assert.Equal(2, db.Query("SELECT id FROM @keys").Count);
                 db.ClearParameters();
                 Assert.Throws<SqlException>(() => db.Query("SELECT * FROM @keys"));
                 Assert.Equal(3, db.GetRowsCount("t_ss_tvp"));

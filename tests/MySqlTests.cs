@@ -58,6 +58,10 @@ namespace Cloud.Public.Tests
                 db.Insert("t_my_tran", new { id = 3, name = "kept", qty = 1 });
                 db.Commit();
                 Assert.Equal(new[] { "proc", "kept" }, db.Query("SELECT name FROM t_my_tran ORDER BY id").AsArray<string>("name"));
+                // AddParameter 登记的全局参数用于之后的每条语句
+                db.ClearParameters();
+                db.AddParameter("@g", 5);
+                Assert.Equal(5, db.QueryItem("SELECT @g AS g").GetInt32("g"));
             }
         }
     }

@@ -56,7 +56,8 @@ namespace Cloud.Public.Tests
 
                     DbPageTable delphi = Page(2);
                     delphi.IsDelphiQuery = true;
-                    delphi = db.PageQuery(delphi, new { top = 10 });
+                    delphi.Sql = "select * from t_ss_page where id <= @Top and 'A' <> 'B'";
+                    delphi = db.PageQuery(delphi, new { Top = 10 });
 
                     return new object[] { Ids(plain.Data), plain.RecordCount, plain.Data.Min(r => r.GetInt32("sys_row_number")), Ids(db.PageQuery(Page(3), new { top = 10 }).Data),
                         inner.Data.OrderBy(r => r.GetInt32("id")).Select(r => r.GetString("gname")).ToArray(), inner.RecordCount,
@@ -96,7 +97,7 @@ namespace Cloud.Public.Tests
                 Assert.Equal(new[] { 9, 10 }, r[9]);
                 Assert.Equal(10, r[10]);
                 // Delphi
-                Assert.Contains("id <= :top", (string)r[11]);
+                Assert.Contains("id <= :Top and 'A' <> 'B'", (string)r[11]);
                 Assert.True((bool)r[12]);
             }
             finally

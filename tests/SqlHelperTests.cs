@@ -31,7 +31,9 @@ namespace Cloud.Public.Tests
                 Assert.Equal(1, con.ExecuteSql("INSERT INTO t_sh VALUES (@id, @name)", new[] { new SqlParameter("@id", 1), new SqlParameter("@name", null) }));
                 Assert.Equal(1, con.ExceuteSqlTrans("INSERT INTO t_sh VALUES (2, 'b')"));
                 Assert.Equal(1, con.ExceuteSqlTrans("INSERT INTO t_sh VALUES (@id, 'c')", new[] { new SqlParameter("@id", 3) }));
-                Assert.Equal(0, con.ExceuteSqlTrans("INSERT INTO t_sh VALUES (4, 'd'); INSERT INTO no_such_table VALUES (1)"));
+                // 失败的语句回滚并抛出错误
+                Assert.Throws<SqlException>(() => con.ExceuteSqlTrans("INSERT INTO t_sh VALUES (4, 'd'); INSERT INTO no_such_table VALUES (1)"));
+                Assert.Throws<SqlException>(() => con.ExceuteSqlTrans("INSERT INTO t_sh VALUES (@id, 'e'); INSERT INTO no_such_table VALUES (1)", new[] { new SqlParameter("@id", 5) }));
                 DataTable t = con.QueryTable("SELECT * FROM t_sh ORDER BY id");
                 Assert.Equal(3, t.Rows.Count);
                 Assert.Equal(System.DBNull.Value, t.Rows[0]["name"]);

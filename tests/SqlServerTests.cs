@@ -61,6 +61,7 @@ namespace Cloud.Public.Tests
             {
                 db.BeginTransaction();
                 db.Insert("t_ss_tran", new { id = 1, name = "rolled" });
+                Assert.Equal(1, db.QueryWhere("SELECT id FROM t_ss_tran", null, null, new { name = "rolled" }).Rows.Count);
                 db.Rollback();
                 db.BeginTransaction();
                 db.Insert("t_ss_tran", new { id = 2, name = "kept" });
@@ -115,6 +116,10 @@ namespace Cloud.Public.Tests
                 Assert.True(db.Exists("t_ss_merge", "id=4 and code is null and qty is null"));
                 Assert.Equal(1, db.UpdateMerge("t_ss_merge", new { qty = (int?)null, code = "C" }, new { id = 4 }));
                 Assert.Equal(new[] { "A:1:5", "B:3:6", "C:4:" }, db.Query("SELECT code, id, qty FROM t_ss_merge ORDER BY code").ConvertAll(r => r.GetString("code") + ":" + r.GetInt32("id") + ":" + r.GetString("qty")));
+                // 条件中的键列同时出现在 values 中
+                Assert.Equal(1, db.UpdateMerge("t_ss_merge", new { id = 4, qty = 8 }, new { id = 4 }));
+                Assert.Equal(1, db.UpdateMerge("t_ss_merge", new { id = 6, code = "D" }, new { id = 6 }));
+                Assert.Equal(new[] { "C:4:8", "D:6:" }, db.Query("SELECT code, id, qty FROM t_ss_merge WHERE id >= 4 ORDER BY code").ConvertAll(r => r.GetString("code") + ":" + r.GetInt32("id") + ":" + r.GetString("qty")));
             }
         }
     }

@@ -498,7 +498,10 @@ namespace Cloud.Public
 
                 com.CommandText = builder.ToString();
                 Open();
-                dt.Load(com.ExecuteReader());
+                using (var reader = com.ExecuteReader())
+                {
+                    dt.Load(reader);
+                }
                 com.Parameters.Clear();
                 return dt;
             }
@@ -578,7 +581,9 @@ namespace Cloud.Public
 
         public MySqlParameter AddParameter(string name, object value)
         {
-            return new MySqlParameter(name, value);
+            MySqlParameter p = new MySqlParameter(name, value);
+            parameters.Add(p);
+            return p;
         }
 
         public void ClearParameters()
@@ -607,6 +612,7 @@ namespace Cloud.Public
             if (tran != null)
             {
                 tran.Commit();
+                tran = null;
             }
         }
 
@@ -616,6 +622,7 @@ namespace Cloud.Public
             if (tran != null)
             {
                 tran.Rollback();
+                tran = null;
             }
         }
 

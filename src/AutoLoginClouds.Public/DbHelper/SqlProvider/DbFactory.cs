@@ -399,10 +399,13 @@ namespace Cloud.Public
         /// <param name="table"></param>
         public void UpdateBatch(string tablename, DataTable table)
         {
-            SqlBulkCopy bulk = new SqlBulkCopy(con);
-            bulk.DestinationTableName = tablename;
-            bulk.BatchSize = table.Rows.Count;
-            bulk.WriteToServer(table);
+            Open();
+            using (SqlBulkCopy bulk = new SqlBulkCopy(con, SqlBulkCopyOptions.Default, EnabledcmbTranc || tran == null || tran.Connection == null ? null : tran))
+            {
+                bulk.DestinationTableName = tablename;
+                bulk.BatchSize = table.Rows.Count;
+                bulk.WriteToServer(table);
+            }
         }
         #endregion
 
@@ -478,8 +481,9 @@ WHEN NOT MATCHED THEN INSERT({3})
                 return -1;
             }
             string Chr = "@";
-            var _values = ConvertToDictionary(values);
             var _where = ConvertToDictionary(where);
+            //条件中的键列只取条件的值
+            var _values = ConvertToDictionary(values).Where(v => !_where.Keys.Contains(v.Key, StringComparer.OrdinalIgnoreCase)).ToDictionary(v => v.Key, v => v.Value);
             StringBuilder sb = new StringBuilder();
             sb.AppendFormat(@"MERGE {0} AS tb1
 USING
@@ -651,6 +655,7 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
                 SqlDataAdapter da = new SqlDataAdapter();
                 da.SelectCommand = cmd as SqlCommand;
                 da.Fill(table);
+                cmd.Parameters.Clear();
             }
             return table;
         }
@@ -686,6 +691,7 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
                 {
                     //使用DataTable 的Load方法，把DataReader对象里所有的记录加载到这个DataTable对象中  
                     table.Load(reader);
+                    cmd.Parameters.Clear();
                     reader.Close();
                 }
             }
@@ -774,7 +780,7 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
                 ptable.DelphiSql = sb.ToString();
                 foreach (string key2 in wdic.Keys)
                 {
-                    ptable.DelphiSql = ptable.DelphiSql.ToLower().Replace("@" + key2, ":" + key2);
+                    ptable.DelphiSql = System.Text.RegularExpressions.Regex.Replace(ptable.DelphiSql, "@" + System.Text.RegularExpressions.Regex.Escape(key2), ":" + key2, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 }
                 return ptable;
             }
@@ -1019,12 +1025,19 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
                     SQLString.Append(" " +order);
                 }
                 cmd.CommandText = SQLString.ToString();         
+                if (!EnabledcmbTranc)
+                {
+                    cmd.Transaction = tran;
+                }
                 Open();
                 if (_Prepare)
                 {
                     cmd.Prepare();
                 }
-                table.Load(cmd.ExecuteReader());
+                using (DbDataReader reader = cmd.ExecuteReader())
+                {
+                    table.Load(reader);
+                }
                 cmd.Parameters.Clear();
                 return table;
             }
@@ -1230,6 +1243,8 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
             if (_cmbTranc != null)
             {
                 _cmbTranc.Commit();
+                _cmbTranc.Dispose();
+                _cmbTranc = null;
             }
             
             EnabledcmbTranc = false;

@@ -127,6 +127,7 @@ namespace Cloud.Public
             catch (Exception)
             {
                 st.Rollback();
+                throw;
             }
             return insrow;
         }
@@ -151,6 +152,7 @@ namespace Cloud.Public
             catch (Exception)
             {
                 st.Rollback();
+                throw;
             }
             return insrow;
         }
@@ -165,9 +167,11 @@ namespace Cloud.Public
             {
                 CheckConnection(con);
                 cmd.CommandTimeout = SqlHelper.GetCommandTimeout();
-                SqlDataReader sdr = cmd.ExecuteReader();
-                dt.Load(sdr);
-                sdr.Close();
+                using (SqlDataReader sdr = cmd.ExecuteReader())
+                {
+                    dt.Load(sdr);
+                    sdr.Close();
+                }
             }
             return dt;
         }
@@ -179,9 +183,11 @@ namespace Cloud.Public
                 CheckConnection(con);
                 cmd.CommandTimeout = SqlHelper.GetCommandTimeout();
                 cmd.AddParameters(parameters);
-                SqlDataReader sdr = cmd.ExecuteReader();
-                dt.Load(sdr);
-                sdr.Close();
+                using (SqlDataReader sdr = cmd.ExecuteReader())
+                {
+                    dt.Load(sdr);
+                    sdr.Close();
+                }
             }
             return dt;
         }
@@ -189,9 +195,11 @@ namespace Cloud.Public
         {
             DataTable dt = new DataTable();
             cmd.CommandTimeout = SqlHelper.GetCommandTimeout();
-            SqlDataReader sdr = cmd.ExecuteReader();
-            dt.Load(sdr);
-            sdr.Close();
+            using (SqlDataReader sdr = cmd.ExecuteReader())
+            {
+                dt.Load(sdr);
+                sdr.Close();
+            }
             return dt;
         }
         #endregion
