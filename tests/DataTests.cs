@@ -14,7 +14,7 @@ namespace Cloud.Public.Tests
         [Fact]
         public void DbObjectReadsTypedValuesFromJson()
         {
-            DbObject o = JsonHelper.JsonToDbObject("{\"Id\":\"12\",\"ok\":true,\"price\":1.5,\"day\":\"2024-03-05\",\"ts\":\"0\",\"empty\":null,\"sub\":{\"a\":1},\"rows\":[{\"b\":2},{\"b\":3}]}");
+            DbObject o = JsonHelper.JsonToDbObject("{\"s\":\"1700000000\",\"Id\":\"12\",\"ok\":true,\"price\":1.5,\"day\":\"2024-03-05\",\"ts\":\"0\",\"empty\":null,\"sub\":{\"a\":1},\"rows\":[{\"b\":2},{\"b\":3}]}");
             Assert.Equal(12, o.GetInt32("id"));
             Assert.Equal(12L, o.GetInt64("ID"));
             Assert.True(o.GetBoolean("ok"));
@@ -27,6 +27,18 @@ namespace Cloud.Public.Tests
             Assert.Null(o.GetObject("day"));
             Assert.Equal(new[] { 2, 3 }, o.GetArray("rows").AsArray<int>("b"));
             Assert.Null(o.GetArray("missing"));
+            // 毫秒时间戳 (13 位) 与秒时间戳是同一时刻
+            Assert.Equal(o.GetDateTime("s"), JsonHelper.JsonToDbObject("{\"ms\":\"1700000000000\"}").GetDateTime("ms"));
+            // 可空、枚举与 Guid 类型
+            o.Set("n", 7);
+            o.Set("g", "0f8fad5b-d9cb-469f-a165-70867728950e");
+            o.Set("d", "Friday");
+            Assert.Equal(7, o.GetValue<int?>("n"));
+            Assert.Equal(new Guid("0f8fad5b-d9cb-469f-a165-70867728950e"), o.GetValue<Guid>("g"));
+            Assert.Equal(DayOfWeek.Friday, o.GetValue<DayOfWeek>("d"));
+            // 直接保存的 DbObject,以及用键/值构造的对象同样不区分大小写
+            o.Set("inner", new DbObject("Code", "x"));
+            Assert.Equal("x", o.GetObject("INNER").GetString("code"));
             Assert.True(JsonHelper.JsonToDbObject("not json").IsEmpty());
             Assert.True(JsonHelper.JsonToDbArray("{").IsEmpty());
         }
@@ -51,6 +63,22 @@ namespace Cloud.Public.Tests
             Assert.Equal(typeof(decimal), all.Columns["qty"].DataType);
             Assert.Equal(2m, all.Rows[1]["qty"]);
             Assert.Empty(new DbArray().AsDataTable().Columns);
+            // 首行或其他行中的空值
+            DataTable nulls = JsonHelper.JsonToDbArray("[{\"code\":null,\"qty\":1},{\"code\":\"B\",\"qty\":null}]").AsDataTable();
+            Assert.Equal("B", nulls.Rows[1]["code"]);
+            Assert.Equal(DBNull.Value, nulls.Rows[1]["qty"]);
+        }
+
+        [Fact]
+        public void DbObjectSurvivesBinarySerialization()
+        {
+            var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            using (var ms = new System.IO.MemoryStream())
+            {
+                formatter.Serialize(ms, new DbObject { { "Code", "A" } });
+                ms.Position = 0;
+                Assert.Equal("A", ((DbObject)formatter.Deserialize(ms)).GetString("code"));
+            }
         }
 
         [Fact]

@@ -81,7 +81,7 @@ namespace Cloud.Public
             var f = this[0];
             foreach (var key in f.Keys)
             {
-                Type type = f[key].GetType();
+                Type type = f[key] == null || f[key] == DBNull.Value ? typeof(object) : f[key].GetType();
                 if (type == typeof(double))
                 {
                     type = typeof(decimal);
@@ -94,7 +94,7 @@ namespace Cloud.Public
                 var dr = dt.NewRow();
                 foreach (var key in obj.Keys)
                 {
-                    dr[key] = ((DbObject)obj)[key];
+                    dr[key] = ((DbObject)obj)[key] ?? DBNull.Value;
                 }
                 dt.Rows.Add(dr);
             }

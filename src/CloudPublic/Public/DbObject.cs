@@ -13,7 +13,7 @@ namespace Cloud.Public
     [Serializable]
     public class DbObject : Dictionary<string, object>, ISerializable
     {
-        protected DbObject(SerializationInfo info, StreamingContext context)
+        protected DbObject(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
         public DbObject() : base(StringComparer.OrdinalIgnoreCase)
@@ -31,7 +31,7 @@ namespace Cloud.Public
         /// </summary>
         /// <param name="key">主键</param>
         /// <param name="value">值</param>
-        public DbObject(string key, object value)
+        public DbObject(string key, object value) : this()
         {
             Set(key, value);
         }
@@ -198,7 +198,7 @@ namespace Cloud.Public
         private DateTime UnixTimeToTime(string timeStamp)
         {
             DateTime dtStart = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1)); //当地时区
-            long lTime = long.Parse(timeStamp + "0000000"); //因为列子中的时间戳精确到秒,所以在后面补0满足ticks是的格式  
+            long lTime = long.Parse(timeStamp + (timeStamp.Length > 10 ? "0000" : "0000000")); //秒级时间戳补7个0、毫秒级(13位)补4个0,满足ticks的格式  
             TimeSpan toNow = new TimeSpan(lTime); //补齐0后的ticks  
             return dtStart.Add(toNow);
         }
@@ -252,6 +252,10 @@ namespace Cloud.Public
         /// <returns></returns>
         public DbObject GetObject(string name)
         {
+            if (this[name] is DbObject)
+            {
+                return (DbObject)this[name];
+            }
             var jobject = this[name] as Newtonsoft.Json.Linq.JObject;
             if (jobject == null)
             {
@@ -329,7 +333,7 @@ namespace Cloud.Public
             {
                 return default(T);
             }
-            return (T)Convert.ChangeType(this[name], typeof(T));
+            return (T)ChangeType(this[name], typeof(T));
         }
 
         private object ChangeType(object value, Type type)
