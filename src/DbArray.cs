@@ -51,15 +51,15 @@ namespace Cloud.Public
             {
                 return dt;
             }
-            string xx = key;
-            if (!string.IsNullOrWhiteSpace(aliasname)) xx = aliasname;
-            dt.Columns.Add(xx, typeof(string));
+            string columnName = key;
+            if (!string.IsNullOrWhiteSpace(aliasname)) columnName = aliasname;
+            dt.Columns.Add(columnName, typeof(string));
             foreach (var item in this)
             {
                 if (item.ContainsKey(key))
                 {
                     DataRow dr = dt.NewRow();
-                    dr[xx] = item[key];
+                    dr[columnName] = item[key];
                     dt.Rows.Add(dr);
                 }
             }
@@ -78,10 +78,10 @@ namespace Cloud.Public
             {
                 return dt;
             }
-            var f = this[0];
-            foreach (var key in f.Keys)
+            var first = this[0];
+            foreach (var key in first.Keys)
             {
-                Type type = f[key] == null || f[key] == DBNull.Value ? typeof(object) : f[key].GetType();
+                Type type = first[key] == null || first[key] == DBNull.Value ? typeof(object) : first[key].GetType();
                 if (type == typeof(double))
                 {
                     type = typeof(decimal);
@@ -94,7 +94,7 @@ namespace Cloud.Public
                 var dr = dt.NewRow();
                 foreach (var key in obj.Keys)
                 {
-                    dr[key] = ((DbObject)obj)[key] ?? DBNull.Value;
+                    dr[key] = obj[key] ?? DBNull.Value;
                 }
                 dt.Rows.Add(dr);
             }

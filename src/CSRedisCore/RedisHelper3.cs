@@ -4,7 +4,7 @@ namespace PRILERIO.CSRedisCore
 {
     public class RedisHelper3
     {
-        private static string Coonstr {
+        private static string ConnectionString {
             get {
                 string redisUrl= Cloud.Public.ConfigHelper.GetValue("RedisServerUrl");
                 if (string.IsNullOrWhiteSpace(redisUrl))//如果Redis地址为空，默认127.0.0.1
@@ -20,7 +20,7 @@ namespace PRILERIO.CSRedisCore
         }
         static RedisHelper3()
         {
-            var csredis = new CSRedis.CSRedisClient(Coonstr);
+            var csredis = new CSRedis.CSRedisClient(ConnectionString);
             csredis.NodesServerManager.ConfigSet("timeout", "10");//服务器端关闭客户端连接的空闲时间
             csredis.NodesServerManager.ConfigSet("tcp-keepalive", "60");//保留系统客户端连接活动检测
             RedisHelper.Initialization(csredis);
@@ -62,7 +62,7 @@ namespace PRILERIO.CSRedisCore
             {
                 try
                 {
-                    RedisHelper.Set(key, value == null ? "" : ((Object)value).ToString(), seconds);
+                    RedisHelper.Set(key, value == null ? "" : value.ToString(), seconds);
                 }
                 catch
                 {

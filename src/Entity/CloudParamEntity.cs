@@ -273,11 +273,11 @@ namespace Cloud.Public
         }
         public void Set(string key, string value, CloudDataType datatype = CloudDataType.Varchar)
         {
-            int idd = Items.FindIndex((m) => { return string.Equals(m.Key, key, StringComparison.OrdinalIgnoreCase); });
-            if (idd > -1)
+            int index = Items.FindIndex((m) => { return string.Equals(m.Key, key, StringComparison.OrdinalIgnoreCase); });
+            if (index > -1)
             {
-                Items[idd].Value = value;
-                Items[idd].DataType = datatype;
+                Items[index].Value = value;
+                Items[index].DataType = datatype;
             }
             else
             {

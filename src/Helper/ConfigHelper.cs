@@ -115,16 +115,16 @@ namespace Cloud.Public
 
 
 
-        private static AppSettingsReader sr;
-        private static AppSettingsReader msr
+        private static AppSettingsReader settingsReader;
+        private static AppSettingsReader SettingsReader
         {
             get
             {
-                if (sr == null)
+                if (settingsReader == null)
                 {
-                    sr = new AppSettingsReader();
+                    settingsReader = new AppSettingsReader();
                 }
-                return sr;
+                return settingsReader;
             }
         }
         /// <summary>
@@ -134,7 +134,7 @@ namespace Cloud.Public
         {
             try
             {
-                return msr.GetValue(key, typeof(string)) as string;
+                return SettingsReader.GetValue(key, typeof(string)) as string;
             }
             catch
             {

@@ -9,16 +9,16 @@ namespace Cloud.Public.Helper
         public static void Insert(CloudParamEntity p)
         {
             string sql = "INSERT INTO sys_queuetask(jsondata,states,cr_name,cr_date)values(@a,@b,@c,@d);";
-            using (SqlConnection _c = new SqlConnection(CloudHelper.GetConString()))
+            using (SqlConnection con = new SqlConnection(CloudHelper.GetConString()))
             {
-                _c.Open();
+                con.Open();
                 SqlParameter[] param = new SqlParameter[] {
                     new SqlParameter("@a",p.ModelToJson()),
                     new SqlParameter("@b",1),
                     new SqlParameter("@c",p.UserName),
                     new SqlParameter("@d",DateTime.Now),
                 };
-                int score = _c.ExecuteSql(sql, param);
+                con.ExecuteSql(sql, param);
             }
         }
     }

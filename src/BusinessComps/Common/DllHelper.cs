@@ -165,12 +165,11 @@ namespace Cloud.Public
         /// <returns></returns>
         public static object ClassInstance(string dllname, string classname)
         {
-            var tll = Guid.NewGuid().ToString("n");
-            string dllPath = dllname;
-            AppDomain ad = AppDomain.CreateDomain("PRILERIO" + tll);
-            AssemblyName targetAssembly = new AssemblyName { CodeBase = dllPath };
-            Assembly blt = ad.Load(targetAssembly);
-            object result = blt.CreateInstance(classname); // 创建指定类的实例 
+            var domainId = Guid.NewGuid().ToString("n");
+            AppDomain ad = AppDomain.CreateDomain("PRILERIO" + domainId);
+            AssemblyName targetAssembly = new AssemblyName { CodeBase = dllname };
+            Assembly loadedAssembly = ad.Load(targetAssembly);
+            object result = loadedAssembly.CreateInstance(classname); // 创建指定类的实例 
             AppDomain.Unload(ad);
             return result;
         }

@@ -34,14 +34,14 @@ namespace Cloud.Public
         {
             // 设置 原图片 对象的 EncoderParameters 对象   
             EncoderParameters parameters = new EncoderParameters();
-            parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)((long)90));
-            ImageCodecInfo[] CodecInfo = System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders();
-            ImageCodecInfo ImageCodecInfo = null;
-            for (int i = 0; i < CodecInfo.Length; i++)
+            parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 90L);
+            ImageCodecInfo[] encoders = System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders();
+            ImageCodecInfo jpegEncoder = null;
+            for (int i = 0; i < encoders.Length; i++)
             {
-                if (CodecInfo[i].FormatDescription.Equals("JPEG"))
+                if (encoders[i].FormatDescription.Equals("JPEG"))
                 {
-                    ImageCodecInfo = CodecInfo[i];
+                    jpegEncoder = encoders[i];
                     break;
                 }
             }
@@ -72,7 +72,7 @@ namespace Cloud.Public
                     // 以指定大小绘制图片。  
                     g.DrawImage(source, 0, 0, width, height);
                 }
-                bitmap.Save(path, ImageCodecInfo, parameters);
+                bitmap.Save(path, jpegEncoder, parameters);
             }
         }
 
@@ -80,49 +80,49 @@ namespace Cloud.Public
         {
             // 设置 原图片 对象的 EncoderParameters 对象   
             EncoderParameters parameters = new EncoderParameters();
-            parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)((long)90));
-            ImageCodecInfo[] CodecInfo = System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders();
-            ImageCodecInfo ImageCodecInfo = null;
-            for (int i = 0; i < CodecInfo.Length; i++)
+            parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 90L);
+            ImageCodecInfo[] encoders = System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders();
+            ImageCodecInfo jpegEncoder = null;
+            for (int i = 0; i < encoders.Length; i++)
             {
-                if (CodecInfo[i].FormatDescription.Equals("JPEG"))
+                if (encoders[i].FormatDescription.Equals("JPEG"))
                 {
-                    ImageCodecInfo = CodecInfo[i];
+                    jpegEncoder = encoders[i];
                     break;
                 }
             }
 
-            using (Bitmap positionBitmap = new Bitmap(stream))
+            using (Bitmap sourceBitmap = new Bitmap(stream))
             {
                 if (height <= 0 && width <= 0)
                 {
-                    height = positionBitmap.Height;
-                    width = positionBitmap.Width;
+                    height = sourceBitmap.Height;
+                    width = sourceBitmap.Width;
                 }
                 else if (height <= 0)
                 {
-                    height = positionBitmap.Height * width / positionBitmap.Width;
+                    height = sourceBitmap.Height * width / sourceBitmap.Width;
                 }
                 else if (width <= 0)
                 {
-                    width = positionBitmap.Width * height / positionBitmap.Height;
+                    width = sourceBitmap.Width * height / sourceBitmap.Height;
                 }
 
 
                 // 新建一个 Bitmap 对象   
-                using (Bitmap originalBitmap = new Bitmap(width, height))
+                using (Bitmap bitmap = new Bitmap(width, height))
                 {
                     // 创建 Graphics 对象   
-                    using (Graphics g = Graphics.FromImage(originalBitmap))
+                    using (Graphics g = Graphics.FromImage(bitmap))
                     {
                         // 使用 HighQualityBicubic 插补模式   
                         g.InterpolationMode = InterpolationMode.HighQualityBicubic;
                         // 以白色背景填充整个绘图面   
                         g.FillRectangle(System.Drawing.Brushes.White, 0, 0, width, height);
                         // 重绘 原图指定大小的图片到 新的 bitmap 对象上   
-                        g.DrawImage(positionBitmap, 0, 0, width, height);
+                        g.DrawImage(sourceBitmap, 0, 0, width, height);
                     }
-                    originalBitmap.Save(path, ImageCodecInfo, parameters);
+                    bitmap.Save(path, jpegEncoder, parameters);
                 }
             }
         }

@@ -27,8 +27,8 @@ namespace Cloud.Public
         private SqlTransaction tran;
         private int commandTimeOut;
         private bool _Prepare;
-        private CommittableTransaction _cmbTranc = null;
-        private bool EnabledcmbTranc;
+        private CommittableTransaction committableTransaction = null;
+        private bool committableTransactionEnabled;
 
         /// <summary>
         /// 参数列表
@@ -199,7 +199,7 @@ namespace Cloud.Public
             using (SqlCommand cmd = con.CreateCommand())
             {
                 cmd.CommandTimeout = commandTimeOut;
-                cmd.CommandText = sql; if (!EnabledcmbTranc)
+                cmd.CommandText = sql; if (!committableTransactionEnabled)
                 {
                     cmd.Transaction = tran;
                 }
@@ -239,7 +239,7 @@ namespace Cloud.Public
                     cmd.CommandTimeout = commandTimeOut;
                     Open();
                     cmd.CommandText = sql;
-                    if (!EnabledcmbTranc)
+                    if (!committableTransactionEnabled)
                     {
                         cmd.Transaction = tran;
                     }
@@ -315,7 +315,7 @@ namespace Cloud.Public
                     }
                 }
                 cmd.CommandText = sb.ToString();
-                if (!EnabledcmbTranc)
+                if (!committableTransactionEnabled)
                 {
                     cmd.Transaction = tran;
                 }
@@ -373,7 +373,7 @@ namespace Cloud.Public
                     }
                 }
                 cmd.CommandText = sb.ToString();
-                if (!EnabledcmbTranc)
+                if (!committableTransactionEnabled)
                 {
                     cmd.Transaction = tran;
                 }
@@ -400,7 +400,7 @@ namespace Cloud.Public
         public void UpdateBatch(string tablename, DataTable table)
         {
             Open();
-            using (SqlBulkCopy bulk = new SqlBulkCopy(con, SqlBulkCopyOptions.Default, EnabledcmbTranc || tran == null || tran.Connection == null ? null : tran))
+            using (SqlBulkCopy bulk = new SqlBulkCopy(con, SqlBulkCopyOptions.Default, committableTransactionEnabled || tran == null || tran.Connection == null ? null : tran))
             {
                 bulk.DestinationTableName = tablename;
                 bulk.BatchSize = table.Rows.Count;
@@ -452,7 +452,7 @@ WHEN NOT MATCHED THEN INSERT({3})
                 }
                 cmd.CommandText = sb.ToString();
 
-                if (!EnabledcmbTranc)
+                if (!committableTransactionEnabled)
                 {
                     cmd.Transaction = tran;
                 }
@@ -520,7 +520,7 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
                 }
                 cmd.CommandText = sb.ToString();
 
-                if (!EnabledcmbTranc)
+                if (!committableTransactionEnabled)
                 {
                     cmd.Transaction = tran;
                 }
@@ -600,7 +600,7 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
                     }
                 }
                 cmd.CommandText = sb.ToString();
-                if (!EnabledcmbTranc)
+                if (!committableTransactionEnabled)
                 {
                     cmd.Transaction = tran;
                 }
@@ -648,7 +648,7 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
                 {
                     cmd.Prepare();
                 }
-                if (!EnabledcmbTranc)
+                if (!committableTransactionEnabled)
                 {
                     cmd.Transaction = tran;
                 }
@@ -678,7 +678,7 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
             {
                 cmd.CommandTimeout = commandTimeOut;
                 cmd.CommandText = sql;
-                if (!EnabledcmbTranc)
+                if (!committableTransactionEnabled)
                 {
                     cmd.Transaction = tran;
                 }
@@ -745,10 +745,10 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
             int pageEnd = pageStart + ptable.PageSize - 1;
             string ver = ConfigHelper.GetValue("database_version");
             //是否 2016 版本
-            bool isOfficeQuery = false;
+            bool isOffsetQuery = false;
             if (ver == "2016")
             {
-                isOfficeQuery = true;
+                isOffsetQuery = true;
             }             
             var key = ptable.PrimaryKey;
             if (string.IsNullOrEmpty(ptable.PrimaryKey))
@@ -766,7 +766,7 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
             //临时表查询
             if (ptable.IsDelphiQuery)
             {
-                if (isOfficeQuery)
+                if (isOffsetQuery)
                 {
                     sb.AppendLine($"select row_number()over(order by {key}) as sys_row_number,*\r\n    from (\r\n\t{ptable.Sql}\r\n\t\t) as tb\r\norder by {key}\r\nOFFSET ({ptable.PageIndex}-1) * {ptable.PageSize} ROWS\r\nFETCH NEXT {ptable.PageSize} ROWS ONLY;");
                 }
@@ -803,7 +803,7 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
             else if (ptable.IsTempQuery)
             {
               
-                if (isOfficeQuery)
+                if (isOffsetQuery)
                 {
                     sb.AppendLine($"select cast(0 as int) as sys_row_number,*\r\n    into {ptable.MainTempTable}\r\n    from (\r\n\t{ptable.Sql}\r\n\t\t) as tb\r\norder by {key}\r\nOFFSET ({ptable.PageIndex}-1) * {ptable.PageSize} ROWS\r\nFETCH NEXT {ptable.PageSize} ROWS ONLY;");
                 }
@@ -828,7 +828,7 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
             }
             else
             {
-                if (isOfficeQuery)
+                if (isOffsetQuery)
                 {
                     sb.AppendLine($"select cast(0 as int) as sys_row_number,*\r\n    from (\r\n\t{ptable.Sql}\r\n\t\t) as tb\r\norder by {key}\r\nOFFSET ({ptable.PageIndex}-1) * {ptable.PageSize} ROWS\r\nFETCH NEXT {ptable.PageSize} ROWS ONLY;");
                 }
@@ -860,10 +860,10 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
             int pageEnd = pageStart + ptable.PageSize - 1;
             string ver = ConfigHelper.GetValue("database_version");
             //是否 2016 版本
-            bool isOfficeQuery = false;
+            bool isOffsetQuery = false;
             if (ver == "2016")
             {
-                isOfficeQuery = true;
+                isOffsetQuery = true;
             }
             var key = ptable.PrimaryKey;
             if (string.IsNullOrEmpty(ptable.PrimaryKey))
@@ -878,7 +878,7 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
             }
             sb.AppendLine(ptable.GetPowerSql());
 
-            if (isOfficeQuery)
+            if (isOffsetQuery)
             {
                 sb.AppendLine($"select cast(0 as int) as sys_row_number,*\r\n    into {ptable.MainTempTable}\r\n    from (\r\n\t{ptable.Sql}\r\n\t\t) as tb\r\norder by {key}\r\nOFFSET ({ptable.PageIndex}-1) * {ptable.PageSize} ROWS\r\nFETCH NEXT {ptable.PageSize} ROWS ONLY;");
             }
@@ -929,7 +929,7 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
                 cmd.CommandTimeout = commandTimeOut;
                 cmd.CommandText = sql;
 
-                if (!EnabledcmbTranc)
+                if (!committableTransactionEnabled)
                 {
                     cmd.Transaction = tran;
                 }
@@ -1025,7 +1025,7 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
                     SQLString.Append(" " +order);
                 }
                 cmd.CommandText = SQLString.ToString();         
-                if (!EnabledcmbTranc)
+                if (!committableTransactionEnabled)
                 {
                     cmd.Transaction = tran;
                 }
@@ -1061,7 +1061,7 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
                 cmd.CommandTimeout = commandTimeOut;
                 Open();
                 cmd.CommandText = sql;
-                if (!EnabledcmbTranc)
+                if (!committableTransactionEnabled)
                 {
                     cmd.Transaction = tran;
                 }
@@ -1093,7 +1093,7 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
                 cmd.CommandTimeout = commandTimeOut;
                 Open();
                 cmd.CommandText = sql;
-                if (!EnabledcmbTranc)
+                if (!committableTransactionEnabled)
                 {
                     cmd.Transaction = tran;
                 }
@@ -1128,7 +1128,7 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
                 cmd.CommandTimeout = commandTimeOut;
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.CommandText = proc_name;
-                if (!EnabledcmbTranc)
+                if (!committableTransactionEnabled)
                 {
                     cmd.Transaction = tran;
                 }
@@ -1230,9 +1230,9 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
         public void BeginCommittableTransaction()
         {
             Open();
-            _cmbTranc = new System.Transactions.CommittableTransaction();
-            con.EnlistTransaction(_cmbTranc);        
-            EnabledcmbTranc = true;
+            committableTransaction = new System.Transactions.CommittableTransaction();
+            con.EnlistTransaction(committableTransaction);        
+            committableTransactionEnabled = true;
         }
 
         /// <summary>
@@ -1240,14 +1240,14 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
         /// </summary>
         public void CommitTransaction()
         {
-            if (_cmbTranc != null)
+            if (committableTransaction != null)
             {
-                _cmbTranc.Commit();
-                _cmbTranc.Dispose();
-                _cmbTranc = null;
+                committableTransaction.Commit();
+                committableTransaction.Dispose();
+                committableTransaction = null;
             }
             
-            EnabledcmbTranc = false;
+            committableTransactionEnabled = false;
         }
 
         /// <summary>
@@ -1271,9 +1271,9 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
                 tran.Rollback();
             }
 
-            if (_cmbTranc != null)
+            if (committableTransaction != null)
             {
-                _cmbTranc.Rollback();
+                committableTransaction.Rollback();
             }
         }
 
