@@ -16,13 +16,10 @@ namespace Cloud.Public
         public DbArray() : base() { }
 
         public DbArray(IEnumerable<DbObject> items) : base(items) { }
-        //
-        // 摘要:
-        //     获取一个数组，包含子元素信息。
-        //
-        // 参数:
-        //   key:
-        //     子元素的值
+        /// <summary>
+        /// 获取一个数组，包含子元素信息。
+        /// </summary>
+        /// <param name="key">子元素的值</param>
         public T[] AsArray<T>(string key)
         {
             var list = new ArrayList();
