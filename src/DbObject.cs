@@ -43,9 +43,7 @@ namespace Cloud.Public
         public bool ExistsIgnoreCase(string key)
         {
 
-            var keys = this.Keys;
-            var result = false;
-            foreach (var k in keys)
+            foreach (var k in this.Keys)
             {
                 if (k.Trim().ToLower() == key.Trim().ToLower())
                 {
@@ -53,7 +51,7 @@ namespace Cloud.Public
                 }
             }
 
-            return result;
+            return false;
         }
         /// <summary>
         /// 获取或设置数据
@@ -162,16 +160,9 @@ namespace Cloud.Public
         public decimal GetDecimal(string name)
         {
 
-            return GetValue<decimal>(name); ;
+            return GetValue<decimal>(name);
         }
 
-        //
-        // 摘要:
-        //     获取时间类型的结果
-        //
-        // 参数:
-        //   name:
-        //     字段名称
         /// <summary>
         /// 获取时间类型的结果
         /// </summary>
@@ -204,13 +195,6 @@ namespace Cloud.Public
         }
 
 
-        //
-        // 摘要:
-        //     获取任意类型的结果
-        //
-        // 参数:
-        //   name:
-        //     字段名称
         /// <summary>
         /// 获取任意类型的结果
         /// </summary>
@@ -227,11 +211,9 @@ namespace Cloud.Public
         /// <returns></returns>
         public bool VarIsNull(string name)
         {
-            var result = false;
             var obj = GetValue(name);
             if (obj == null) return true;
-            var type = obj.GetType();
-            return result;
+            return false;
         }
         /// <summary>
         /// 检测是否
@@ -262,7 +244,7 @@ namespace Cloud.Public
                 return null;
             }
 
-            return (DbObject)((Newtonsoft.Json.Linq.JToken)jobject).ToObject(typeof(DbObject));
+            return (DbObject)jobject.ToObject(typeof(DbObject));
         }
         /// <summary>
         /// 判断job值是否为空
@@ -284,13 +266,6 @@ namespace Cloud.Public
         }
 
 
-        //
-        // 摘要:
-        //     获取对象类型的结果
-        //
-        // 参数:
-        //   name:
-        //     字段名称
         /// <summary>
         /// 获取数组结果
         /// </summary>
@@ -310,17 +285,10 @@ namespace Cloud.Public
             var result = new DbArray();
             foreach (var item in jarray)
             {
-                result.Add((DbObject)((Newtonsoft.Json.Linq.JToken)item).ToObject(typeof(DbObject)));
+                result.Add((DbObject)item.ToObject(typeof(DbObject)));
             }
             return result;
         }
-        //
-        // 摘要:
-        //     获取指定类型的结果
-        //
-        // 参数:
-        //   name:
-        //     字段名称
         /// <summary>
         /// 获取指定类型的结果
         /// </summary>
@@ -378,7 +346,7 @@ namespace Cloud.Public
                     return null;
                 }
 
-                return (DbObject)((Newtonsoft.Json.Linq.JToken)jobject).ToObject(typeof(DbObject));
+                return (DbObject)jobject.ToObject(typeof(DbObject));
 
             }
 

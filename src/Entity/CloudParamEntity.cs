@@ -50,31 +50,6 @@ namespace Cloud.Public
         {
             get
             {
-                string key = "";
-                if (string.IsNullOrWhiteSpace(UserSign))
-                {
-                    key += "user_sign:" + UserSign;
-                }
-                else
-                {
-                    key += "user_sing:uerinfo";
-                }
-                if (string.IsNullOrWhiteSpace(User_Id))
-                {
-                    key += "user_id:" + User_Id;
-                }
-                else
-                {
-                    key += "user_id:user_id";
-                }
-                if (string.IsNullOrWhiteSpace(UserId))
-                {
-                    key += "userid:" + UserId;
-                }
-                else
-                {
-                    key += "userid:userid";
-                }
                 return Cloud.Public.Helper.MD5Helper.Encrypt32(CloudHelper.BaseDB() + "user_sign" + UserSign + User_Id + UserId);
             }
         }

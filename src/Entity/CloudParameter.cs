@@ -125,7 +125,6 @@ namespace Cloud.Public
         public decimal ToDecimal()
         {
             decimal result = 0;
-            result = 0;
             decimal.TryParse(Value, out result);
             return result;
         }

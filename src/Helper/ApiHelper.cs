@@ -16,7 +16,6 @@ namespace Cloud.Public
         public static CloudAssemblyEntity GetApi(string apicode)
         {
             CloudAssemblyEntity ret = new CloudAssemblyEntity();
-            CloudParamEntity param = new CloudParamEntity() { ApiCode = "plat.api.code.get", UserId = "0000" };
             if (String.IsNullOrEmpty(apicode))
             {
                 ret.Success = false;

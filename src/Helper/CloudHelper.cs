@@ -116,7 +116,7 @@ namespace Cloud.Public
         public static string BaseDBKey()
         {
             string conname = ConfigHelper.GetValue("DbBase");
-            return Cloud.Public.Helper.MD5Helper.Encrypt32(GetConnDbName(conname)); ;
+            return Cloud.Public.Helper.MD5Helper.Encrypt32(GetConnDbName(conname));
         }
 
         public static string MasterDB()

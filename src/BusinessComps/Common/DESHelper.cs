@@ -226,8 +226,7 @@ namespace Cloud.Public
             var bytesSha1Out = sha1.ComputeHash(bytes);
             sha1.Clear();
             sha1.Dispose();
-            string strSha1Out = Convert.ToBase64String(bytesSha1Out);
-            return strSha1Out;
+            return Convert.ToBase64String(bytesSha1Out);
         }
         /// <summary>
         /// 使用MD5算法对字符串进行加密
@@ -243,8 +242,7 @@ namespace Cloud.Public
             md5.Clear();
             md5.Dispose();
             //转换成Base64字符串
-            string strMd5 = Convert.ToBase64String(bytesMd5);
-            return strMd5;
+            return Convert.ToBase64String(bytesMd5);
         }
     }
 }

@@ -191,7 +191,6 @@ namespace Cloud.Public
         /// <returns></returns>
         public static CloudDataEntity InvokeLocalMethod(CloudAssemblyEntity assembly, CloudParamEntity param)
         {
-            CloudDataEntity result = new CloudDataEntity();
             return InvokeLocalResult(assembly, null, param);
         }
         /// <summary>
@@ -202,7 +201,6 @@ namespace Cloud.Public
         /// <returns></returns>
         public static CloudDataEntity InvokeDefaultMethod(CloudAssemblyEntity assembly, CloudParamEntity param)
         {
-            CloudDataEntity result = new CloudDataEntity();
             return InvokeResult(assembly, null, param);
         }
         /// <summary>
@@ -213,7 +211,6 @@ namespace Cloud.Public
         /// <returns></returns>
         public static CloudDataEntity InvokeParamJson(CloudAssemblyEntity assembly, string paramjson)
         {
-            CloudDataEntity result = new CloudDataEntity();
             CloudParamEntity param = new CloudParamEntity() { Data = paramjson };
             return InvokeDefaultResult(assembly, param);
         }

@@ -23,7 +23,7 @@ namespace Cloud.Public
         /// <returns></returns>
         public static string ModelTofastJSON<T>(this T obj)
         {
-            return JsonConvert.SerializeObject(obj, Formatting.Indented, getJsonSerializerSettings()).ToString();
+            return JsonConvert.SerializeObject(obj, Formatting.Indented, getJsonSerializerSettings());
         }
         /// <summary>
         /// 将json转换为实体对象
@@ -41,7 +41,7 @@ namespace Cloud.Public
         /// <returns></returns>
         public static string ModelToJson<T>(this T obj)
         {
-            return JsonConvert.SerializeObject(obj, Formatting.Indented, getJsonSerializerSettings()).ToString();
+            return JsonConvert.SerializeObject(obj, Formatting.Indented, getJsonSerializerSettings());
         }
         /// <summary>  
         /// 将实体对象转换为json  
@@ -49,7 +49,7 @@ namespace Cloud.Public
         public static string AsJson<T>(this T obj)
         {
             return JsonConvert.SerializeObject(obj,
-                Formatting.Indented, getJsonSerializerSettings()).ToString();
+                Formatting.Indented, getJsonSerializerSettings());
         }
         /// <summary>
         /// 将json格式转换为实体对象
@@ -69,9 +69,7 @@ namespace Cloud.Public
         {
             try
             {
-                DbObject info = new DbObject();
-                info = (DbObject)JsonConvert.DeserializeObject(json, typeof(DbObject));
-                return info;
+                return (DbObject)JsonConvert.DeserializeObject(json, typeof(DbObject));
             }
             catch (Exception)
             {
@@ -87,9 +85,7 @@ namespace Cloud.Public
         {
             try
             {
-                DbArray info = new DbArray();
-                info = (DbArray)JsonConvert.DeserializeObject(json, typeof(DbArray));
-                return info;
+                return (DbArray)JsonConvert.DeserializeObject(json, typeof(DbArray));
             }
             catch (Exception)
             {
@@ -121,7 +117,7 @@ namespace Cloud.Public
         /// <returns>匿名对象</returns> 
         public static T DeserializeObject<T>(string jsonString)
         {
-            return (T)Newtonsoft.Json.JsonConvert.DeserializeObject<T>(jsonString);
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(jsonString);
         }
         public static object DeserializeObject(String jsonString, Type type)
         {

@@ -43,7 +43,7 @@ namespace Cloud.Public
         /// <returns></returns>
         public static object SqlNull(object obj)
         {
-            if (obj == null || obj == (object)DBNull.Value)
+            if (obj == null || obj == DBNull.Value)
             {
                 return DBNull.Value;
             }

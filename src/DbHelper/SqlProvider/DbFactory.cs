@@ -907,8 +907,7 @@ WHEN NOT MATCHED THEN INSERT({5},{6})
         public bool CheckTableLock(string tablename)
         {
             var sql = "SELECT \t\r\n\trequest_session_id\r\nFROM sys.dm_tran_locks  t\r\nLEFT JOIN sys.partitions p  on  t.resource_associated_entity_id=p.hobt_id\r\nLEFT JOIN  sys.indexes i on  i.object_id=p.object_id and p.index_id=i.index_id\r\nwhere p.object_id is not null and OBJECT_NAME(p.object_id) = @tablename;";
-            var re = ExistsSql(sql, new {tablename = tablename });
-            return re;
+            return ExistsSql(sql, new {tablename = tablename });
         }
         /// <summary>
         /// 执行查询
